@@ -1,0 +1,709 @@
+using System;
+using System.Drawing;
+using DRAVEVIO.Robotics.Controllers.SignalDomain;
+using DRAVEVIO.Robotics.Controllers.RapidDomain;
+
+using DRAVEVIO.Robotics.Controllers;
+using DRAVEVIO.Robotics.Tps.Resources;
+using DRAVEVIO.Robotics.Tps.Windows.Forms;
+using System.Windows.Forms;
+
+using System.Text;
+using System.Globalization;
+
+using GroupBox = DRAVEVIO.Robotics.Tps.Windows.Forms.GroupBox;
+using Button = DRAVEVIO.Robotics.Tps.Windows.Forms.Button;
+
+
+namespace DRAVEVIO.Robotics.Processes.Spot
+{
+	/// <summary>
+	/// Panel inside the status screen that shows the current weld step and the current process
+	/// hook; tapping anywhere on it opens the simulation settings.
+	/// </summary>
+	internal class WeldingProcess : TpsControl
+	{
+		private TpsResourceManager _resourceManager;
+		private SpotSystem _spotSystem;
+
+		private GroupBox _groupBox;
+		private TpsLabel _lblCurrUserHook;
+		private TpsLabel _lblCurrUserHookValue;
+		private Button _btnSimulation;
+		private StateProgressCtrl _stProcessCtrl;
+
+		private bool _isSubscribingDialogClosing;
+
+        private SpotViewData _dataShortcut;
+
+        /// <summary>
+        /// Holds the most recently opened settings view, or null before the first tap and after
+        /// disposal.
+        /// </summary>
+        public SimulationSettings SimSettingsControl { get { return _simSettingsShortcut; } }
+
+        private SimulationSettings _simSettingsShortcut;
+        private string _currProcHook = String.Empty;
+
+		/// <summary>
+		/// The resource manager must be assigned before InitializeComponent, which reads every
+		/// title and state text from it.
+		/// </summary>
+		public WeldingProcess(SpotSystem spotSys, TpsResourceManager manager) 
+		{
+			_spotSystem = spotSys;
+			_resourceManager = manager;
+
+			InitializeComponent();
+
+			UpdateGui();
+		}
+
+		private void InitializeComponent()
+		{
+			_groupBox = new GroupBox();
+			_stProcessCtrl = new StateProgressCtrl();
+			_lblCurrUserHook = new TpsLabel();
+			_lblCurrUserHookValue = new TpsLabel();
+
+			_btnSimulation = new Button();
+
+			// 
+			// GroupBox
+			// 
+			_groupBox.Size = new Size(265, 218);
+			_groupBox.Title = _resourceManager.GetString("SPOTSTAT_TXT_WELDPROGRESS");
+			_groupBox.Controls.Add(_lblCurrUserHook);
+			_groupBox.Controls.Add(_lblCurrUserHookValue);
+			_groupBox.Controls.Add(_btnSimulation);
+			_groupBox.Controls.Add(_stProcessCtrl);
+			_groupBox.Click += new EventHandler(btnSimulation_Clicked);
+
+			// 
+			// Label _lblCurrUserHook
+			// 
+			_lblCurrUserHook.Font = TpsFont.Font8b;
+			_lblCurrUserHook.Location = new Point(20, 185);
+			_lblCurrUserHook.Size = new Size(120, 20);
+			_lblCurrUserHook.Text = _resourceManager.GetString("SPOTSTAT_TXT_CURRENT_USERHOOK");
+			_lblCurrUserHook.Click += new EventHandler(btnSimulation_Clicked);
+
+			// 
+			// TpsLabel _lblCurrUserHookValue
+			// 
+			_lblCurrUserHookValue.Font = TpsFont.Font8b;
+			_lblCurrUserHookValue.Location = new Point(145, 185);
+			_lblCurrUserHookValue.Size = new Size(105, 20);
+			_lblCurrUserHookValue.Click += new EventHandler(btnSimulation_Clicked);
+			
+
+            // 
+			// Button
+			// 
+			_btnSimulation.Location = new Point(215, 85);
+			_btnSimulation.Size = new Size(48, 48);
+			_btnSimulation.BackgroundImage = _resourceManager.GetImage("spotArrow48.jpg");
+			_btnSimulation.BackColor = Color.White;
+			_btnSimulation.BorderStyle = BorderStyle.None;
+			_btnSimulation.Click += new EventHandler(btnSimulation_Clicked);
+
+			// 
+			// StateProgressCtrl
+			// 
+			_stProcessCtrl.Font = TpsFont.Font10b;
+			_stProcessCtrl.Location = new Point(30, 20);
+			_stProcessCtrl.Size = new Size(180, 160);
+			_stProcessCtrl.AddState(WeldingState.Moving, _resourceManager.GetString("SPOTSTAT_TXT_MOVTOTARGET"), Color.DarkOrange);
+			_stProcessCtrl.AddState(WeldingState.GunClosing, _resourceManager.GetString("SPOTSTAT_TXT_CLOSINGGUN"), Color.DarkOrange);
+			_stProcessCtrl.AddState(WeldingState.Welding, _resourceManager.GetString("SPOTSTAT_TXT_WELDING"), Color.Yellow);
+			_stProcessCtrl.AddState(WeldingState.Completed, _resourceManager.GetString("SPOTSTAT_TXT_WELDCOMP"), Color.Green);
+			_stProcessCtrl.AddState(WeldingState.GunOpening, _resourceManager.GetString("SPOTSTAT_TXT_OPENINGGUN"), Color.Green);
+			_stProcessCtrl.AddState(WeldingState.Fault, _resourceManager.GetString("SPOTSTAT_TXT_PROCESSFAULT"), Color.Red);
+			_stProcessCtrl.Click += new EventHandler(btnSimulation_Clicked);
+
+			Size = new Size(265, 218);
+			Controls.Add(_groupBox);
+
+		}
+
+		/// <summary>
+		/// A cast failure or a call after disposal is swallowed, so a bad event argument leaves the
+		/// shown step unchanged.
+		/// </summary>
+		internal void UpdateState(Object sender, EventArgs e)
+		{
+			try 
+			{
+				WeldingState state = ((WeldingStateEventArgs)e).Value;
+				_stProcessCtrl.SetState(state);
+			}
+			catch (Exception) {}
+		}
+
+		internal void UpdateGui()
+		{
+			// Task data is loaded on demand, so the first refresh may read from the controller.
+			if (!SpotViewStatus.SelectedSpotTask.Updated)
+				SpotViewStatus.SelectedSpotTask.UpdateTaskData();
+
+			_currProcHook = SpotViewStatus.SelectedSpotTask.CurrentProcHook;
+
+			SpotViewStatus.AddLabelText(_lblCurrUserHookValue, _currProcHook);
+
+			_lblCurrUserHookValue.ForeColor = Color.Black;			 
+		}
+
+		internal void UpdateCurrProcHookName(Object sender, EventArgs e)
+		{
+			try 
+			{
+				UpdateGui();
+			}
+			catch (Exception) {}
+		}
+
+        /// <summary>
+        /// The flag keeps the handler from being attached twice, which would run the closing logic
+        /// twice.
+        /// </summary>
+        private void SubscribeDialogClosing()
+        {
+            if (!_isSubscribingDialogClosing)
+            {
+                _dataShortcut.Closing += new System.ComponentModel.CancelEventHandler(OnSpotDialogClosing);
+                _isSubscribingDialogClosing = true;
+            }
+        }
+
+        private void UnsubscribeDialogClosing()
+        {
+            if (_isSubscribingDialogClosing)
+            {
+                _dataShortcut.Closing -= new System.ComponentModel.CancelEventHandler(OnSpotDialogClosing);
+                _isSubscribingDialogClosing = false;
+            }
+        }
+
+		 /// <summary>
+		 /// Child controls of the group box are disposed one by one before the box itself; fields
+		 /// are nulled so later events find nothing to use.
+		 /// </summary>
+		 protected override void Dispose(Boolean disposing)
+		 {			 
+			  if (!IsDisposed)
+			  {
+					if (disposing)
+					{
+						// Winforms
+						if (_btnSimulation != null)
+							_btnSimulation.Click -= new EventHandler(btnSimulation_Clicked);
+
+						if (_groupBox != null)
+						{
+							// Disposing a child may remove it from the collection, so later
+							// children can be skipped by this index walk.
+							for (int i = 0;i<_groupBox.Controls.Count;i++)
+								if (_groupBox.Controls[i] != null)
+									if (_groupBox.Controls[i] != null)
+										_groupBox.Controls[i].Dispose();
+							_groupBox.Dispose();
+							_groupBox = null;
+						}
+
+						if (_stProcessCtrl != null)
+						{
+							_stProcessCtrl.Dispose();
+							_stProcessCtrl = null;
+						}
+
+						if (_dataShortcut != null)
+						{
+							UnsubscribeDialogClosing();
+							_dataShortcut.Dispose();
+							_dataShortcut = null;
+						}
+
+						//Settings
+						if (_simSettingsShortcut != null)
+						{
+							_simSettingsShortcut.Dispose();
+							_simSettingsShortcut = null;
+						}
+
+						//Others
+						_lblCurrUserHook = null;
+						_lblCurrUserHookValue = null;
+
+						_btnSimulation = null;
+						_spotSystem = null;
+						_resourceManager = null;
+					}
+					base.Dispose( disposing );
+			}
+		}
+
+		 private void btnSimulation_Clicked(object sender, EventArgs e)
+		 {		
+			  try
+			  {
+					// The wait cursor is reset in the finally block, so a failed open never leaves
+					// it showing.
+					Cursor.Current = Cursors.WaitCursor;
+
+					// Only one settings view is kept; any earlier one is disposed before a new one
+					// is created.
+					if (_simSettingsShortcut != null)
+					{
+						_simSettingsShortcut.Dispose();
+						_simSettingsShortcut = null;
+					}
+					_simSettingsShortcut = new SimulationSettings(_spotSystem, _resourceManager, SpotViewStatus.SelectedTask);
+					// Parent.Parent is the hosting dialog, so this needs the panel to sit two
+					// levels inside it.
+					_simSettingsShortcut.ShowMe(Parent.Parent);
+
+			  }
+			  catch (Exception exc)
+			  {
+					GTPUMessageBox.Show(Parent.Parent,
+						(MessageBoxEventHandler)null,
+						String.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_OPENDATAVIEW"), exc.ToString()),
+						_resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
+						MessageBoxIcon.Hand, MessageBoxButtons.OK);
+			  }
+			  finally
+			  {
+					Cursor.Current = Cursors.Default;
+			  }
+		 }
+
+		 /// <summary>
+		 /// Detaches itself before closing so the close it starts does not call back into this
+		 /// handler.
+		 /// </summary>
+		 private void OnSpotDialogClosing(object sender, System.ComponentModel.CancelEventArgs args)
+		 {
+			  try 
+			  {
+					GTPUMasterDialog myDlg = (GTPUMasterDialog)sender;
+					if (myDlg != null)
+					{
+						 myDlg.Closing -= new System.ComponentModel.CancelEventHandler(OnSpotDialogClosing);
+						 _isSubscribingDialogClosing = false;
+						 myDlg.CloseMe();
+						 if (myDlg != null)
+						 {
+							  myDlg.Dispose();
+							  myDlg = null;
+						 }
+					}
+			  }
+			  catch (Exception) {}
+		 }
+	}
+
+    /// <summary>
+    /// Start view of the pendant application: loads texts, builds the spot system, opens the status
+    /// screen and follows controller changes.
+    /// </summary>
+    public class TpsViewSpotWelcome : SpotMasterDialog, DRAVEVIO.Robotics.Tps.Taf.ITpsViewActivation, DRAVEVIO.Robotics.Tps.Taf.ITpsViewSetup
+    {
+        /// <summary>
+        /// Only the status screen exists; None means no screen is open and controller subscriptions
+        /// are not touched.
+        /// </summary>
+        private enum ActiveView
+        {
+            None = 0,
+            Status = 1
+        }
+
+        private SpotSystem _spotSystem;
+        private TpsResourceManager _resourceManager;
+        private SpotViewStatus _spotViewStatus;
+        private ActiveView _activeView;
+
+        private Panel _introPanel;
+        /// <summary>
+        /// Static so the chosen task survives after this view is closed and opened again.
+        /// </summary>
+        private static string _selectedTask;
+
+        private bool _isSubscribingDialogClosing;
+        private bool _isExecuting;
+        private bool _isSubscribingToController;
+
+        public TpsViewSpotWelcome()
+        {
+            // Cleared here because Uninstall sets it to stop a running setup.
+            SpotSystem.AbortInit = false;
+            try
+            {
+                _resourceManager = new TpsResourceManager(
+                    "DRAVEVIO.Robotics.Processes.Spot.strings",
+                    DRAVEVIO.Robotics.Taf.Base.TafAssembly.Load("SpotTexts.dll"));
+            }
+            catch (Exception exc)
+            {
+                // If the text assembly cannot load there are no resources, so this message is in
+                // fixed English and replaces the view.
+                TpsLabel errorLabel = new TpsLabel();
+                errorLabel.Size = new System.Drawing.Size(540, 300);
+                errorLabel.BackColor = System.Drawing.Color.LightSteelBlue;
+                errorLabel.Location = new Point(50, 50);
+                errorLabel.Font = TpsFont.Font14b;
+                errorLabel.Text = "RobotWare Spot.\n An unexpected error occurred while starting up.\n\nClose view and check RobotWare Spot installation.\n\nError message: " +
+                    exc.ToString();
+                errorLabel.TextAlignment = ContentAlignment.TopCenter;
+                errorLabel.WordWrap = true;
+
+                _introPanel = new Panel();
+                _introPanel.Size = new System.Drawing.Size(640, 390);
+                _introPanel.Location = new Point(0, 0);
+                _introPanel.BackColor = System.Drawing.Color.White;
+                _introPanel.Controls.Add(errorLabel);
+                Controls.Add(_introPanel);
+                _introPanel.BringToFront();
+            }
+        }
+
+        private void ShowErrorMessageBox(string message)
+        {
+            GTPUMessageBox.Show(Parent,
+                (MessageBoxEventHandler) null,
+                String.Format(CultureInfo.InvariantCulture.NumberFormat,
+                    _resourceManager.GetString("SPOT_MSGBOX_COMMON_UNEXPECTED"), message),
+                _resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
+                MessageBoxIcon.Hand, MessageBoxButtons.OK);
+        }
+
+        private void StartSpotStatusScreen()
+        {
+            try
+            {
+                Cursor.Current = Cursors.WaitCursor;
+
+                // Set before the screen is built so the catch block can name the view that failed
+                // and then clear it.
+                _activeView = ActiveView.Status;
+
+                _spotSystem.GlobalState.UpdateGlobalData();
+
+                // Any earlier status screen is disposed first so that only one is subscribed.
+                if (_spotViewStatus != null)
+                {
+                    _spotViewStatus.Dispose();
+                    _spotViewStatus = null;
+                }
+                _spotViewStatus = new SpotViewStatus(_spotSystem, 
+                    _resourceManager, 
+                    _selectedTask, 
+                    false);
+                _spotViewStatus.Closing += new System.ComponentModel.CancelEventHandler(OnSpotDialogClosing);
+                _isSubscribingDialogClosing = true;
+                _spotViewStatus.ShowMe(this);
+                // Subscribes only after ShowMe; SubscribeToCtrl acts only while the active view is
+                // Status.
+                SubscribeToCtrl();
+            }
+            catch (Exception exc)
+            {
+                string activeView = _activeView.ToString();
+                _activeView = ActiveView.None;
+                GTPUMessageBox.Show(Parent.Parent,
+                    (MessageBoxEventHandler)null,
+                    String.Format(CultureInfo.InvariantCulture.NumberFormat, 
+                    _resourceManager.GetString("SPOT_MSGBOX_TXT_ERROPENVIEW"),
+                    activeView, exc.Message),
+                    _resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
+                    MessageBoxIcon.Hand, MessageBoxButtons.OK);
+            }
+            finally
+            {
+                Cursor.Current = Cursors.Default;
+            }
+        }
+
+        
+
+        private void SubscribeToCtrl()
+        {
+            try
+            {
+                if (!_isSubscribingToController)
+                {
+                    if (_activeView == ActiveView.Status)
+                    {
+                        _spotViewStatus.Subscribe();
+                    }
+                    // The flag is set even with no active view, so a later call with a view open
+                    // will not subscribe it.
+                    _isSubscribingToController = true;
+                }
+            }
+            catch (Exception exc)
+            {
+                ShowErrorMessageBox(exc.ToString());
+            }
+        }
+
+        private void UnsubscribeToCtrl()
+        {
+            try
+            {
+                if (_isSubscribingToController)
+                {
+                    if (_activeView == ActiveView.Status)
+                    {
+                        _spotViewStatus.Unsubscribe();
+                        // The task picked on the status screen is saved so the next screen opens
+                        // on it.
+                        _selectedTask = SpotViewStatus.SelectedTask;
+                    }
+                    _isSubscribingToController = false;
+                }
+            }
+            catch (Exception exc)
+            {
+                ShowErrorMessageBox(exc.ToString());
+            }
+        }
+
+        private void OnSpotDialogClosing(object sender, System.ComponentModel.CancelEventArgs args)
+        {
+            try
+            {
+                GTPUMasterDialog myDlg = (GTPUMasterDialog)sender;
+                if (myDlg != null)
+                {
+                    // Controller events are dropped before the dialog goes, while the active view
+                    // still names Status.
+                    UnsubscribeToCtrl();
+                    myDlg.Closing -= new System.ComponentModel.CancelEventHandler(OnSpotDialogClosing);
+                    _isSubscribingDialogClosing = false;
+                    myDlg.CloseMe();
+                    if (myDlg != null)
+                    {
+                        myDlg.Dispose();
+                        myDlg = null;
+                    }
+                    // Cleared last so Activate and Deactivate skip the subscription work after the
+                    // screen has closed.
+                    _activeView = ActiveView.None;
+                }
+            }
+            catch (Exception) 
+            {
+                _activeView = ActiveView.None;
+            }
+        }
+
+        private void on_GlobalState_OperatingModeChanged(Object sender, EventArgs e)
+        {
+            if (_activeView == ActiveView.Status)
+            {
+                // Controller events come on another thread; Invoke runs the handler on the UI
+                // thread.
+                Invoke(new EventHandler(_onCtrlStatusChange), sender, e);
+            }
+        }
+
+        private void GlobalState_ExecutionStatusChanged(Object sender, EventArgs e)
+        {
+            // Stored on every change, even when no screen is open.
+            _isExecuting = _spotSystem.GlobalState.IsExecuting;
+            if (_activeView == ActiveView.Status)
+            {
+                Invoke(new EventHandler(_onCtrlStatusChange), sender, e);
+            }
+        }
+
+        private void _onCtrlStatusChange(object sender, EventArgs e)
+        {
+        }
+
+        private void on_SimulatedChanged(Object sender, EventArgs e)
+        {
+            Invoke(new EventHandler(_invoke_SimulatedChanged), sender, e);
+        }
+
+        private void _invoke_SimulatedChanged(Object sender, EventArgs e)
+        {
+            SetIconSimulated(_spotSystem.GlobalState.IsSimulated);
+        }
+
+        /// <summary>
+        /// When the view is hidden it stops listening to the controller but keeps its active view,
+        /// so Activate can resume.
+        /// </summary>
+        void DRAVEVIO.Robotics.Tps.Taf.ITpsViewActivation.Deactivate()
+        {
+            try
+            {
+                if (_activeView != ActiveView.None)
+                {
+                    Cursor previousCursor = Cursor.Current;
+                    Cursor.Current = Cursors.WaitCursor;
+                    UnsubscribeToCtrl();
+                    Cursor.Current = previousCursor;
+                }
+            }
+            catch (Exception) { }
+        }
+
+        void DRAVEVIO.Robotics.Tps.Taf.ITpsViewActivation.Activate()
+        {
+            try
+            {
+                if (_activeView != ActiveView.None)
+                {
+                    Cursor previousCursor = Cursor.Current;
+                    Cursor.Current = Cursors.WaitCursor;
+                    SubscribeToCtrl();
+                    if (_activeView == ActiveView.Status)
+                    {
+                        // Data is read again because changes made while hidden were not received.
+                        _spotSystem.GlobalState.UpdateGlobalData();
+                        _spotViewStatus.UpdateAppearance();
+
+                    }
+
+                    Cursor.Current = previousCursor;
+                }
+            }
+            catch (Exception) { }
+        }
+
+        public void Uninstall()
+        {
+            SpotSystem.AbortInit = true;
+        }
+
+        /// <summary>
+        /// Always returns true; startup errors are shown in a message box instead of failing the
+        /// install.
+        /// </summary>
+        public bool Install(object sender, object data)
+        {
+            try
+            {
+                _spotSystem = new SpotSystem(_resourceManager);
+                if (_selectedTask == null)
+                {
+                    // The first spot task is the default when no task was kept from an earlier
+                    // session; an empty task list throws into the handlers below.
+                    _selectedTask = ((SpotTask)_spotSystem.SpotTasks[0]).TaskName;
+                }
+                _isExecuting = _spotSystem.GlobalState.IsExecuting;
+                _spotSystem.GlobalState.OperatingModeChanged += new System.EventHandler(on_GlobalState_OperatingModeChanged);
+                _spotSystem.GlobalState.ExecutionStatusChanged += new System.EventHandler(GlobalState_ExecutionStatusChanged);
+                _spotSystem.ReadyChanged += new System.EventHandler(_spotSystem_ReadyChanged);
+                _spotSystem.GlobalState.SimulatedChanged += new EventHandler(on_SimulatedChanged);
+                // The icon is set once here because the change event only fires on later changes.
+                SetIconSimulated(_spotSystem.GlobalState.IsSimulated);
+                StartSpotStatusScreen();
+            }
+            catch (System.Xml.XmlException exc)
+            {
+                GTPUMessageBox.Show(this,
+                    (MessageBoxEventHandler)null,
+                    String.Format(CultureInfo.InvariantCulture.NumberFormat, 
+                        _resourceManager.GetString("SPOTEXE_TXT_ERR_CONFIGERR"), exc.ToString()),
+                    _resourceManager.GetString("SPOT_MSGBOX_CAPTION_STARTUPNOK"),
+                    MessageBoxIcon.Hand, MessageBoxButtons.OK);
+            }
+            catch (Exception exc)
+            {
+                GTPUMessageBox.Show(this,
+                    (MessageBoxEventHandler)null,
+                    String.Format(CultureInfo.InvariantCulture.NumberFormat, 
+                        _resourceManager.GetString("SPOT_MSGBOX_TXT_STARTUPNOK"), exc.ToString()),
+                    _resourceManager.GetString("SPOT_MSGBOX_CAPTION_STARTUPNOK"),
+                    MessageBoxIcon.Hand, MessageBoxButtons.OK);
+            }
+            catch
+            {
+                GTPUMessageBox.Show(this,
+                    (MessageBoxEventHandler)null,
+                    String.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_STARTUPNOK"), string.Empty),
+                    _resourceManager.GetString("SPOT_MSGBOX_CAPTION_STARTUPNOK"),
+                    MessageBoxIcon.Hand, MessageBoxButtons.OK);
+            }
+
+            return true;
+        }
+
+        private void _spotSystem_ReadyChanged(object sender, EventArgs e)
+        {
+            // Here the sender is the new ready value as a boolean; false, or no status screen,
+            // shows the configuration error.
+            if (_spotViewStatus != null && (bool)sender)
+            {
+                Invoke(new EventHandler(_spotViewStatus.UpdateSignalApperance), sender, e);
+            }
+            else
+            {
+                Invoke(new EventHandler((sender_, e_) =>
+                    {
+                        GTPUMessageBox.Show(this,
+                            (MessageBoxEventHandler)null,
+                            _resourceManager.GetString("SPOTEXE_TXT_ERR_CONFIGERR"));
+                    }));
+            }
+        }
+
+        protected override void Dispose(Boolean disposing)
+        {
+            try
+            {
+                if (!IsDisposed)
+                {
+                    if (disposing)
+                    {
+                        // Unsubscribing must run before the status screen is disposed, since it
+                        // calls into it.
+                        UnsubscribeToCtrl();
+                        if (_spotViewStatus != null)
+                        {
+                            if (_isSubscribingDialogClosing)
+                            {
+                                _spotViewStatus.Closing -= new System.ComponentModel.CancelEventHandler(OnSpotDialogClosing);
+                            }
+                            _spotViewStatus.Dispose();
+                            _spotViewStatus = null;
+                        }
+                        if (_introPanel != null)
+                        {
+                            _introPanel.Dispose();
+                            _introPanel = null;
+                        }
+                        if (_resourceManager != null)
+                        {
+                            _resourceManager = null;
+                        }
+                        if (_spotSystem != null)
+                        {
+                            _spotSystem.GlobalState.OperatingModeChanged -= new System.EventHandler(on_GlobalState_OperatingModeChanged);
+                            _spotSystem.GlobalState.ExecutionStatusChanged -= new System.EventHandler(GlobalState_ExecutionStatusChanged);
+                            _spotSystem.ReadyChanged -= new System.EventHandler(_spotSystem_ReadyChanged);
+                            _spotSystem.GlobalState.SimulatedChanged -= new EventHandler(on_SimulatedChanged);
+                            _spotSystem.Dispose();
+                            _spotSystem = null;
+                        }
+                    }
+                    base.Dispose(disposing);
+                }
+            }
+            catch(Exception exc)
+            {
+                // Needs the resource manager, which is already null if the error comes after it
+                // was cleared.
+                GTPUMessageBox.Show(Parent.Parent,
+                    (MessageBoxEventHandler)null,
+                    _resourceManager.GetString("SPOT_MSGBOX_TXT_CLOSINGDOWN") + exc.Message,
+                    _resourceManager.GetString("SPOT_MSGBOX_CAPTION_APPLICATIONERROR"),
+                    MessageBoxIcon.Hand, MessageBoxButtons.OK);
+            }
+        }
+    }
+}
