@@ -26,7 +26,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
         private int _gunNumber = -1;
         private String _gunName = null;
-        private GunTypes _gunType = GunTypes.WeldGun;
+        private GunTypes _gunType;
 
         private ArrayList _waterAndAirSignals;
         private ArrayList _gunSignals;

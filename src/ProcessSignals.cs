@@ -9,6 +9,8 @@ using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics.Tps.Taf;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
+using GroupBox = DRAVEVIO.Robotics.Tps.Windows.Forms.GroupBox;
+using PictureBox = DRAVEVIO.Robotics.Tps.Windows.Forms.PictureBox;
 
 namespace DRAVEVIO.Robotics.Processes.Spot
 {

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Resources;
 using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
+using GroupBox = DRAVEVIO.Robotics.Tps.Windows.Forms.GroupBox;
 
 namespace DRAVEVIO.Robotics.Processes.Spot
 {

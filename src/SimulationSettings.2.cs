@@ -635,13 +635,14 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
         private void _spotSystem_ReadyChanged(object sender, EventArgs e)
         {
-            // Here the sender is the new ready value as a boolean; false, or no status screen,
-            // shows the configuration error.
+            // Here the sender is the new ready value as a boolean; false shows the configuration
+            // error. Ready before the status screen exists needs no update: the screen reads the
+            // signals when it is built.
             if (_spotViewStatus != null && (bool)sender)
             {
                 Invoke(new EventHandler(_spotViewStatus.UpdateSignalApperance), sender, e);
             }
-            else
+            else if (!(bool)sender)
             {
                 Invoke(new EventHandler((sender_, e_) =>
                     {

@@ -166,7 +166,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		{
 			// Editing is allowed only outside manual mode, and only while write access to RAPID
 			// data is granted.
-			bool enable = _system.GlobalState.OperatingMode != SpotSystem.OperatingModeType.Manual &&
+			bool enable = _system.GlobalState.OperatingMode != CtrlOperatingMode.Manual &&
 				SpotSystem.ModRapdidDataValueGrant;
 			_grpSimMode.Enabled = enable;
 			_grpGunSim.Enabled = enable;

@@ -493,9 +493,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 if (_gDigital != null)
                 {
                     _quality = _gDigital.State.Quality;
-                    // The group value goes into _currentValue here, while event and write paths
-                    // use _currentGroupValue.
-                    _currentValue = _gDigital.GroupValue;
+                    _currentGroupValue = _gDigital.GroupValue;
 
                     _updated = true;
                 }
@@ -556,9 +554,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 {
                     _gDigital.GroupValue = newValue;
 
-                    // This write updates _currentGroupValue, while UpdateValue fills
-                    // _currentValue. The two fields are kept separately, so each reader must use
-                    // the field that matches the path it relies on.
                     _currentGroupValue = newValue;
 
                     _quality = _gDigital.State.Quality;

@@ -290,6 +290,23 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         }
 
         /// <summary>
+        /// Replaces the click handler of command bar item <paramref name="index"/>.
+        /// </summary>
+        private void SetCmdBarItemClickHandler(EventHandler handler, int index)
+        {
+            MenuItem item = (MenuItem)((Menu)Menu).MenuItems[index];
+            if (_curCmdBarItemHandlers[index] != null)
+            {
+                item.Click -= _curCmdBarItemHandlers[index];
+            }
+            if (handler != null)
+            {
+                item.Click += handler;
+            }
+            _curCmdBarItemHandlers[index] = handler;
+        }
+
+        /// <summary>
         /// Adjust the contents of the Command Bar
         /// </summary>
         /// <param name="e">Holds whether the selected signal is digital and its signal type</param>

@@ -708,7 +708,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				// simply replaced.
 				_spotInfo = new SpotInfo(_spotSystem, _resourceManager);			
 				_spotInfo.ShowMe(this);
-				_spotInfo.Activate();
+				((ITacActivation)_spotInfo).Activate();
 			}
 			catch (Exception ex)
 			{
@@ -1090,6 +1090,13 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		/// </summary>
 		private void UpdateSignalApperance()
 		{
+			// The status signals are filled only once the system is ready, after Subscribe ran:
+			// subscribe again so they are followed.
+			if (_isSubscribing)
+			{
+				Unsubscribe();
+				Subscribe();
+			}
 			if (_spotSignals != null)
 			{
 				_spotSignals.UpdateSignals();
