@@ -147,6 +147,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				SpotViewStatus.SelectedSpotTask.UpdateTaskData();
 
 			_currProcHook = SpotViewStatus.SelectedSpotTask.CurrentProcHook;
+			_stProcessCtrl.SetState(SpotViewStatus.SelectedSpotTask.CurrentGunState);
 
 			SpotViewStatus.AddLabelText(_lblCurrUserHookValue, _currProcHook);
 

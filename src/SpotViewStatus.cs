@@ -445,6 +445,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                                 task.CurrentTargetChanged -= new EventHandler(on_CurrentTargetChanged);
                                 task.CurrentGunChanged -= new EventHandler(on_CurrentGunChanged);
                                 task.WeldingStateChanged -= new EventHandler(on_WeldingStateChanged);
+                                task.CurrentFaultChanged -= new EventHandler(on_CurrentFaultChanged);
+                                task.CurrentProcHookChanged -= new EventHandler(on_CurrentProcHookChanged);
 
                                 DeActivateTaskSubscriptionsInController(task);
                             }
@@ -455,6 +457,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                                 task.CurrentTargetChanged += new EventHandler(on_CurrentTargetChanged);
                                 task.CurrentGunChanged += new EventHandler(on_CurrentGunChanged);
                                 task.WeldingStateChanged += new EventHandler(on_WeldingStateChanged);
+                                task.CurrentFaultChanged += new EventHandler(on_CurrentFaultChanged);
+                                task.CurrentProcHookChanged += new EventHandler(on_CurrentProcHookChanged);
 
                                 ActivateTaskSubscriptionsInController(task);
 
@@ -1060,6 +1064,10 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			if (_spotProgram != null)
 			{
 				_spotProgram.UpdateTexts();
+			}
+			if (_weldProgress != null)
+			{
+				_weldProgress.UpdateGui();
 			}
 			if (_spotSignals != null)
 			{

@@ -38,6 +38,77 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
             return system;
         }
 
+        /// <summary>Opens the pendant view in a window as the host does (null: on the controller as loaded) and waits for the system.</summary>
+        internal static TpsViewSpotWelcome OpenView(string controllerFile)
+        {
+            TpsViewSpotWelcome view = Install(controllerFile);
+            SpotSystem system = Field<SpotSystem>(view, "_spotSystem");
+            Until(() => system == null || system.Ready);
+            Pump();
+            return view;
+        }
+
+        /// <summary>Install, then Activate, as the host does.</summary>
+        internal static TpsViewSpotWelcome Install(string controllerFile)
+        {
+            if (controllerFile != null)
+            {
+                LoadController(controllerFile);
+            }
+            // The view keeps the task chosen by an earlier view in a static: start on the first task.
+            typeof(TpsViewSpotWelcome).GetField("_selectedTask", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Form window = new Form();
+            window.ClientSize = new System.Drawing.Size(640, 480);
+            TpsViewSpotWelcome view = new TpsViewSpotWelcome();
+            window.Controls.Add(view);
+            window.Show();
+            ((DRAVEVIO.Robotics.Tps.Taf.ITpsViewSetup)view).Install(null, null);
+            ((DRAVEVIO.Robotics.Tps.Taf.ITpsViewActivation)view).Activate();
+            return view;
+        }
+
+        /// <summary>The controller's lock: holding it keeps the pool-thread init waiting, as a slow controller does.</summary>
+        internal static object ControllerLock
+        {
+            get { return typeof(VirtualController).GetField("Sync", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
+        }
+
+        /// <summary>Closes the view as the host does, and every window and message box left open.</summary>
+        internal static void Close(TpsViewSpotWelcome view)
+        {
+            ((DRAVEVIO.Robotics.Tps.Taf.ITpsViewActivation)view).Deactivate();
+            ((DRAVEVIO.Robotics.Tps.Taf.ITpsViewSetup)view).Uninstall();
+            view.Dispose();
+            foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+            {
+                open.Close();
+            }
+        }
+
+        /// <summary>The texts of the message boxes now open.</summary>
+        internal static List<string> MessageBoxTexts()
+        {
+            return Application.OpenForms.OfType<DRAVEVIO.Robotics.Tps.Windows.Forms.GTPUMessageBox>()
+                .Select(box => box.Controls["MessageText"].Text).ToList();
+        }
+
+        /// <summary>Presses the menu or command-bar item as the pendant does.</summary>
+        internal static void Press(DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem item)
+        {
+            item.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(item, new object[] { EventArgs.Empty });
+            Pump();
+        }
+
+        /// <summary>Lets the queued BeginInvoke updates run.</summary>
+        internal static void Pump()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
         internal static void Until(Func<bool> condition)
         {
             DateTime end = DateTime.Now.AddSeconds(10);

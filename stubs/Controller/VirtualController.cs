@@ -43,7 +43,7 @@
 //       raises ValueChanged
 //   signal <name> [DigitalInput|DigitalOutput|GroupInput|GroupOutput] <value> [max=<n>] [quality=Good|Bad|Unknown]
 //       signal go_gun1_force GroupOutput 3 max=15   (max defaults to 255, quality to Good)
-//       signal di_gun1_equip_ok 0              (known signal, type left out: raises Changed)
+//       signal di_gun1_equipment_ok 0              (known signal, type left out: raises Changed)
 //   cfg <domain>/<type>/<instance>/<attribute> = <value>
 //       cfg PROC/SPOT_GUI/spot_gui/spot_system_type = Servo
 //   event <Process|Common> <number> <Error|Warning|Information> <yyyy-MM-ddTHH:mm:ss|now> <seq|next> <title> | <xml body>
