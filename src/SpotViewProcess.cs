@@ -124,7 +124,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             _curCmdBarItemHandlers = new EventHandler[2];
 
             // InitializeComponent reads SelectedView and CurrentEquipment, so both must be set
-            // before this call.
+            // before this call. Subscribing the equipment first marks its signals not updated, so
+            // the lists read the controller's values instead of those cached by an earlier screen.
+            ActivateEquipmentsSubscriptionsInController();
             InitializeComponent();
             // Subscribe is guarded by _isSubscribing, so calling it again on the same instance
             // attaches no duplicate handlers.

@@ -9,21 +9,16 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 {
     public enum HorAlign
     {
-        Left,
-        Center,
-        Right
+        Left
     }
 
     public enum VerAlign
     {
-        Top,
-        Middle,
-        Bottom
+        Top
     }
 
     public enum LineStyle
     {
-        None,
         Normal
     }
 
@@ -98,7 +93,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         public VerAlign VerticalAlign { get; set; }
 
-        public LineStyle LineStyle { get; set; } = LineStyle.Normal;
+        public LineStyle LineStyle { get; set; }
 
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -107,14 +102,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             {
                 e.Graphics.FillRectangle(titleBrush, 0, 0, Width, 20);
             }
-            TextFormatFlags align = HorizontalAlign == HorAlign.Center ? TextFormatFlags.HorizontalCenter
-                : HorizontalAlign == HorAlign.Right ? TextFormatFlags.Right : TextFormatFlags.Left;
             TextRenderer.DrawText(e.Graphics, _title, TpsFont.Font10b, new Rectangle(4, 0, Width - 8, 20),
-                Color.Black, align | TextFormatFlags.VerticalCenter);
-            if (LineStyle != LineStyle.None)
-            {
-                e.Graphics.DrawRectangle(Pens.Gray, 0, 0, Width - 1, Height - 1);
-            }
+                Color.Black, TextFormatFlags.Left | TextFormatFlags.VerticalCenter);
+            e.Graphics.DrawRectangle(Pens.Gray, 0, 0, Width - 1, Height - 1);
         }
     }
 
@@ -209,7 +199,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         public decimal Minimum { get; set; }
 
-        public decimal Maximum { get; set; } = 100;
+        public decimal Maximum { get; set; }
 
         public decimal Value
         {

@@ -42,19 +42,16 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             _title.Font = TpsFont.Font11b;
             _title.TextAlign = ContentAlignment.MiddleLeft;
             _title.SetBounds(0, 0, 640, TitleHeight);
-            _title.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 
             _mainPanel = new Panel();
             _mainPanel.Name = "MainPanel";
             _mainPanel.BackColor = Color.White;
             _mainPanel.SetBounds(0, TitleHeight, 640, 390 - TitleHeight - BarHeight);
-            _mainPanel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
             _commandBar = new Panel();
             _commandBar.Name = "CommandBar";
             _commandBar.BackColor = Color.FromArgb(180, 190, 205);
             _commandBar.SetBounds(0, 390 - BarHeight, 640, BarHeight);
-            _commandBar.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
             _dropUp = new Panel();
             _dropUp.Name = "DropUp";
@@ -113,6 +110,10 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             get { return _actionItemEnabled; }
             set
             {
+                if (_actionItemEnabled == value)
+                {
+                    return;
+                }
                 _actionItemEnabled = value;
                 LayoutCommandBar();
             }
@@ -123,6 +124,10 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             get { return _cancelItemEnabled; }
             set
             {
+                if (_cancelItemEnabled == value)
+                {
+                    return;
+                }
                 _cancelItemEnabled = value;
                 LayoutCommandBar();
             }
@@ -187,7 +192,14 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             }
             if (disposing)
             {
-                Menu = null;
+                if (_menu != null)
+                {
+                    _menu.ItemsChanged -= OnMenuItemsChanged;
+                }
+                foreach (MenuItem item in _barButtons.Keys)
+                {
+                    item.Changed -= OnBarItemChanged;
+                }
                 _closed = true;
             }
             base.Dispose(disposing);
@@ -217,7 +229,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         private void LayoutCommandBar()
         {
-            if (_commandBar == null || IsDisposed)
+            if (IsDisposed)
             {
                 return;
             }
@@ -280,7 +292,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             button.Text = item.Text;
             button.Image = item.Image;
             button.Enabled = item.Enabled;
-            button.Visible = true;
         }
 
         private void OnBarItemChanged(object sender, EventArgs e)
@@ -311,10 +322,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         private void OpenDropUp(MenuItem item, System.Windows.Forms.Button barButton)
         {
-            foreach (Control old in _dropUp.Controls)
-            {
-                old.Click -= OnDropUpButtonClick;
-            }
             while (_dropUp.Controls.Count > 0)
             {
                 _dropUp.Controls[0].Dispose();
