@@ -201,7 +201,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		
 		private void GlobalState_SimulatedChanged(object sender, EventArgs e)
 		{
-			UpdateUI();
+			BeginInvoke(new MethodInvoker(UpdateUI));
 		}
 		
 		// Update the user interface.
@@ -270,6 +270,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		        {
 		            if (disposing)
 		            {
+		                Unsubscribe();
 		                _numSimTime.Dispose();
 		                _numSimTime = null;
 		                rd.Dispose();

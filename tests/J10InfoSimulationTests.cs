@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Linq;
+using DRAVEVIO.Robotics.Controllers;
+using DRAVEVIO.Robotics.Tps.Windows.Forms;
+using Xunit;
+
+namespace DRAVEVIO.Robotics.Processes.Spot.Tests
+{
+    /// <summary>J10 (system info from the Info menu) and J11 (simulation settings from the weld progress panel).</summary>
+    public class J10InfoSimulationTests
+    {
+        private static SpotViewStatus Status(TpsViewSpotWelcome view)
+        {
+            return TestSupport.Field<SpotViewStatus>(view, "_spotViewStatus");
+        }
+
+        private static SpotInfo OpenInfo(TpsViewSpotWelcome view)
+        {
+            TestSupport.Press(TestSupport.Field<MenuItem>(Status(view), "_miSpotInfo"));
+            return TestSupport.Field<SpotInfo>(Status(view), "_spotInfo");
+        }
+
+        [Fact]
+        public void J10InfoListsSystemXmlAndControllerValues()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
+            try
+            {
+                System.Windows.Forms.ListView list = TestSupport.Field<System.Windows.Forms.ListView>(OpenInfo(view), "_lsvInfo");
+                string[] rows = list.Items.Cast<System.Windows.Forms.ListViewItem>()
+                    .Select(i => i.SubItems[0].Text + "=" + i.SubItems[1].Text).ToArray();
+                Func<string, string> t = TestSupport.Texts.GetString;
+                Assert.Equal(new[]
+                {
+                    t("SPOT_TXT_SYSTEMNAME") + "=TestCell",
+                    t("SPOT_TXT_PATH") + "=" + Path.Combine(TestSupport.Here, "Data", "j10-SYSTEM"),
+                    t("SPOT_TXT_RWVERSION") + "=6.8.2",
+                    t("SPOT_TXT_SPOTVERSION") + "=3.4.5",
+                    t("SPOT_TXT_SYSTEMTYPE") + "=Servo",
+                    t("SPOT_TXT_SERIAL") + "=77-00042",
+                    t("SPOT_TXT_CONTROLMODULEOPT") + "=Option A",
+                    "DM1 " + t("SPOT_TXT_OPTION") + "=Drive option B",
+                }, rows);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
+        public void SystemXmlWithOtherRootShowsTheError()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j10-badxml.txt");
+            try
+            {
+                OpenInfo(view);
+                string error = TestSupport.Texts.GetString("SPOT_MSGBOX_TXT_OPENDATAVIEW").Split('{')[0];
+                Assert.Contains(TestSupport.MessageBoxTexts(), text => text.StartsWith(error, StringComparison.Ordinal));
+                Assert.False(Status(view).IsDisposed);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
+        public void J11ChosenModeIsWrittenAndReportedSimulated()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
+            try
+            {
+                object progress = TestSupport.Field<object>(Status(view), "_weldProgress");
+                TestSupport.Field<Button>(progress, "_btnSimulation").PerformClick();
+                TestSupport.Pump();
+                SimulationSettings settings = TestSupport.Field<SimulationSettings>(progress, "_simSettingsShortcut");
+                TestSupport.Field<RadioButton>(settings, "_rdbInhibitedWeld").PerformClick();
+                TestSupport.Pump();
+                Assert.Equal("[2,1,FALSE,FALSE]", new Controller().Rapid.GetRapidData("T_ROB1", "SWDEFUSR", "curr_simdata").Value.ToString());
+                Assert.True(TestSupport.Field<SpotSystem>(view, "_spotSystem").GlobalState.IsSimulated);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+    }
+}
