@@ -174,7 +174,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			}
 
 			// If no task matches the name, _selectedSpotTask keeps its old value, which may be
-			// null, and Subscribe then calls it.
+			// null.
 			foreach (SpotTask tempSpotTask in this._spotSystem.SpotTasks)
 			{
 				if (tempSpotTask.TaskName == _selectedTask)
@@ -611,19 +611,14 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
 				if ( _selectedTask != previousSelection )
 				{
-					// Controller subscriptions move from the old task to the new one, so only the
-					// selected task stays subscribed.
+					// The tasks' controller subscriptions belong to the status screen, which shares
+					// these SpotTask objects: only the selection moves.
 					foreach (SpotTask tempSpotTask in _spotSystem.SpotTasks)
 					{
 						if (tempSpotTask != null)
 						{
-							if (tempSpotTask.TaskName == previousSelection)
-							{
-								DeActivateTaskSubscriptionsInController(tempSpotTask);
-							}
 							if (tempSpotTask.TaskName == _selectedTask)
 							{
-								ActivateTaskSubscriptionsInController(tempSpotTask);
 								_selectedSpotTask = tempSpotTask;
 							}
 						}
@@ -651,8 +646,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			// _isSubscribing makes repeated calls harmless, so handlers are never attached twice.
 			if (_isSubscribing == false)
 			{
-				ActivateTaskSubscriptionsInController(_selectedSpotTask);
-
 				if (_spotSystem != null)
 				{
 					// Subscribe to changes
@@ -681,10 +674,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 					_spotSystem.GlobalState.ExecutionStatusChanged -= new EventHandler(this.on_ExecutionStatusChanged);
 					_spotSystem.GlobalState.SimulatedChanged -= new EventHandler(this.on_SimulatedChanged);
 				}
-
-				// The task subscription is released last, mirroring Subscribe, which activates it
-				// first.
-				DeActivateTaskSubscriptionsInController(_selectedSpotTask);
 
 				_isSubscribing = false;
 			}
@@ -877,16 +866,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			_miSpotData.Checked = (selectedDataTypeName == _miSpotData.Text.ToLower(CultureInfo.InvariantCulture));
 			_miForceData.Checked = (selectedDataTypeName == _miForceData.Text.ToLower(CultureInfo.InvariantCulture));
 
-		}//##ModelId=3A005A5D0187
-		private static void ActivateTaskSubscriptionsInController(SpotTask task)
-		{			
-			task.Subscribe();
-		}
-
-		//##ModelId=3A005A5D018E
-		private static void DeActivateTaskSubscriptionsInController(SpotTask task)
-		{
-			task.Unsubscribe();
 		}
 
 		//##ModelId=3A005A5D0195

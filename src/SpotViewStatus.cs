@@ -446,6 +446,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                                 task.CurrentGunChanged -= new EventHandler(on_CurrentGunChanged);
                                 task.WeldingStateChanged -= new EventHandler(on_WeldingStateChanged);
                                 task.CurrentFaultChanged -= new EventHandler(on_CurrentFaultChanged);
+                                task.CurrentFaultTypeChanged -= new EventHandler(on_CurrentFaultChanged);
                                 task.CurrentProcHookChanged -= new EventHandler(on_CurrentProcHookChanged);
 
                                 DeActivateTaskSubscriptionsInController(task);
@@ -458,6 +459,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                                 task.CurrentGunChanged += new EventHandler(on_CurrentGunChanged);
                                 task.WeldingStateChanged += new EventHandler(on_WeldingStateChanged);
                                 task.CurrentFaultChanged += new EventHandler(on_CurrentFaultChanged);
+                                task.CurrentFaultTypeChanged += new EventHandler(on_CurrentFaultChanged);
                                 task.CurrentProcHookChanged += new EventHandler(on_CurrentProcHookChanged);
 
                                 ActivateTaskSubscriptionsInController(task);
@@ -1143,6 +1145,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				_selectedSpotTask.CurrentGunChanged += new EventHandler(on_CurrentGunChanged);
 				_selectedSpotTask.WeldingStateChanged += new EventHandler(on_WeldingStateChanged);
 				_selectedSpotTask.CurrentFaultChanged += new EventHandler(on_CurrentFaultChanged);
+				_selectedSpotTask.CurrentFaultTypeChanged += new EventHandler(on_CurrentFaultChanged);
 				_selectedSpotTask.CurrentProcHookChanged += new EventHandler(on_CurrentProcHookChanged);
 
 
@@ -1175,6 +1178,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				_selectedSpotTask.CurrentGunChanged -= new EventHandler(on_CurrentGunChanged);
 				_selectedSpotTask.WeldingStateChanged -= new EventHandler(on_WeldingStateChanged);
 				_selectedSpotTask.CurrentFaultChanged -= new EventHandler(on_CurrentFaultChanged);
+				_selectedSpotTask.CurrentFaultTypeChanged -= new EventHandler(on_CurrentFaultChanged);
 				_selectedSpotTask.CurrentProcHookChanged -= new EventHandler(on_CurrentProcHookChanged);
 
 

@@ -123,6 +123,49 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void StatusFollowsAfterDataViewSwitchedTaskAndClosed()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("core.txt");
+            try
+            {
+                SpotViewStatus status = Status(view);
+                TestSupport.Press(TestSupport.Field<MenuItem>(status, "_miProcData"));
+                SpotViewData data = TestSupport.Field<SpotViewData>(status, "_spotViewProcessData");
+                TestSupport.Press(TestSupport.Field<MenuItem>(data, "_miSpotTask2"));
+                TestSupport.Press(data.CancelItem);
+                Assert.True(data.IsDisposed);
+
+                VirtualController.Apply("set T_ROB1/SWBAS_I/curr_target := \"p6\"");
+                TestSupport.Pump();
+                Assert.Equal("p6", Label(TestSupport.Field<object>(status, "_spotInstruction"), "_lblTargetValue"));
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
+        public void FaultTypeChangeAloneRedrawsFaultPanel()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("core.txt");
+            try
+            {
+                object fault = TestSupport.Field<object>(Status(view), "_weldFaultState");
+                PictureBox icon = TestSupport.Field<PictureBox>(fault, "_iconErrType");
+                Image warning = icon.Image;
+                VirtualController.Apply("set GUICurrErrType := \"Error\"");
+                TestSupport.Pump();
+                Assert.Equal("Error", TestSupport.Field<string>(fault, "_currFaultType"));
+                Assert.NotSame(warning, icon.Image);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
         public void EquipmentOkIconFollowsItsSignal()
         {
             // The screen is built before the equipment has its signals, as with a slow controller.
