@@ -57,9 +57,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         // SDK Parameters
         private GuiMode _mode;
         /// <summary>
-        /// This is static, so its value is shared by every EditDataView. It is set to true in the
-        /// constructor but never reset there, so a later dialog can inherit true from an earlier
-        /// one.
+        /// This is static, so its value is shared by every EditDataView. The constructor sets it
+        /// from the current mode, execution state and grant.
         /// </summary>
         private static bool _autoAppearance;
         private bool _isSubscribing;
@@ -88,13 +87,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         {
             _resourceManager = resourceManager;
             _spotSystem = spotSys;
-            // Editing is only offered outside Auto mode while the program is not running, or when
-            // ModRapdidDataValueGrant is false. Because && binds tighter than ||, a false grant
-            // alone turns it on.
-            if (!_spotSystem.GlobalState.OperatingMode.Equals(CtrlOperatingMode.Auto) && !_spotSystem.GlobalState.IsExecuting || !SpotSystem.ModRapdidDataValueGrant)
-            {
-                _autoAppearance = true;
-            }
+            // Editing is only offered outside Auto mode while the program is not running and
+            // ModRapdidDataValueGrant is held, the same rule as UpdateDataGui.
+            _autoAppearance = !_spotSystem.GlobalState.OperatingMode.Equals(CtrlOperatingMode.Auto) && !_spotSystem.GlobalState.IsExecuting && SpotSystem.ModRapdidDataValueGrant;
             _selectedTask = selectedTask;
             _moduleName = selectedModule;
             _index = dataIndex;
@@ -308,11 +303,10 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         {
             try
             {
-                // Here the grant being true turns editing off. This is the opposite sense from the
-                // constructor and UpdateDataGui, so the rule is kept in three places that must be
-                // kept in step.
+                // The same rule as the constructor and UpdateDataGui, so the rule is kept in three
+                // places that must be kept in step.
                 if (_spotSystem.GlobalState.OperatingMode.Equals(CtrlOperatingMode.Auto) ||
-                    _spotSystem.GlobalState.IsExecuting || SpotSystem.ModRapdidDataValueGrant)
+                    _spotSystem.GlobalState.IsExecuting || !SpotSystem.ModRapdidDataValueGrant)
                 {
                     _miSaveModule.Enabled = _autoAppearance = false;
                     // When editing is blocked, returning to NormalMode makes UpdateDataGui clear
@@ -943,7 +937,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             }
 
             // Only the first four menu items are touched. While the number pad is open they are
-            // all disabled except Save module.
+            // all disabled except Save module; TRUE and FALSE only serve a bool field.
             for (int i = 0; i < Math.Min(Menu.MenuItems.Count, 4); i++)
             {
                 if (Menu.MenuItems[i] != _miSaveModule)
@@ -951,6 +945,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     Menu.MenuItems[i].Enabled = _mode != GuiMode.SetNumMode;
                 }
             }
+            EnableBoolean(_mode == GuiMode.SetBoolMode);
             this.Refresh();
         }
 
@@ -976,8 +971,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     _lblEditValue.Text = _resourceManager.GetString("SPOTDAT_TXT_TAPTOEDITVAL");
                     ShowNumpad();
                     ShowAlphapad();
-                    UpdateCmdBar();
                 }
+                UpdateCmdBar();
             }
             catch (Exception)
             {

@@ -167,6 +167,71 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void EditorLockedInAutoIsEditableAgainInManual()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            try
+            {
+                GTPUMasterDialog editor = OpenRecord(OpenData(view), "s1");
+                VirtualController.Apply("mode auto");
+                Tap(Fields(editor), "tip_force :=");
+                Assert.Null(Pad(editor));
+                VirtualController.Apply("mode manual");
+                Tap(Fields(editor), "tip_force :=");
+                Assert.NotNull(Pad(editor));
+                Assert.True(TestSupport.Field<MenuItem>(editor, "_miSaveModule").Enabled);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
+        public void EditorOpenedInAutoAfterManualOffersNoSaveAndNoBool()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            try
+            {
+                SpotViewData data = OpenData(view);
+                TestSupport.Press(OpenRecord(data, "s1").CancelItem);
+                VirtualController.Apply("mode auto");
+                // The row is still the last one tapped, so one tap opens it again.
+                Tap(DataList(data), "s1");
+                GTPUMasterDialog editor = TestSupport.Field<GTPUMasterDialog>(data, "_spotEditDataView");
+                Assert.False(TestSupport.Field<MenuItem>(editor, "_miSaveModule").Enabled);
+                Tap(Fields(editor), "check_plate :=");
+                Assert.False(TestSupport.Field<MenuItem>(editor, "_miFalse").Enabled);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
+        public void TrueFalseServeOnlyABoolField()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            try
+            {
+                GTPUMasterDialog editor = OpenRecord(OpenData(view), "s1");
+                MenuItem trueItem = TestSupport.Field<MenuItem>(editor, "_miTrue");
+                MenuItem falseItem = TestSupport.Field<MenuItem>(editor, "_miFalse");
+                Assert.False(trueItem.Enabled || falseItem.Enabled);
+                Tap(Fields(editor), "prog_no :=");
+                Keys(Pad(editor), "7", "OK");
+                Assert.False(trueItem.Enabled || falseItem.Enabled);
+                Tap(Fields(editor), "check_plate :=");
+                Assert.True(trueItem.Enabled && falseItem.Enabled);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
         public void UndoBringsBackTheListedValue()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
