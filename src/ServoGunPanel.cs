@@ -385,6 +385,11 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     _btnForceCalibrate.DownImage = _btnForceCalibrate.UpImage; 
                 }
                 _lblForceCalibrate.ForeColor = TextColor;
+
+                // The labels share their buttons' click handler, so they follow the buttons'
+                // enabled state too.
+                foreach (Control label in _lblArray)
+                    label.Enabled = ManualMode;
                 
                 Refresh();
             }

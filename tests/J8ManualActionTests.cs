@@ -120,6 +120,34 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
             }
         }
 
+        /// <summary>A tap on a label: the display delivers it only to an enabled control.</summary>
+        private static void TapLabel(Control panel, string label)
+        {
+            Control target = TestSupport.Field<Control>(panel, label);
+            if (target.Enabled)
+            {
+                typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, new object[] { EventArgs.Empty });
+            }
+        }
+
+        [Fact]
+        public void ServoLabelStartsNoRoutineInAuto()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j8-servo.txt");
+            try
+            {
+                Control panel = GunPanel(OpenManualActions(view));
+                VirtualController.Apply("mode auto");
+                Assert.DoesNotContain("CallRoutine", Printed(() => TapLabel(panel, "_lblSetForce")));
+                VirtualController.Apply("mode manual");
+                Assert.Equal("[controller] T_ROB1 CallRoutine ManualSetForce regain=None", Printed(() => TapLabel(panel, "_lblSetForce")).Trim());
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
         [Theory]
         [InlineData("j8-pneu.txt", "PneumaticGunPanel", true)]
         [InlineData("j8-servo.txt", "ServoGunPanel", false)]
