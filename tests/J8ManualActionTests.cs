@@ -126,7 +126,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
             Control target = TestSupport.Field<Control>(panel, label);
             if (target.Enabled)
             {
-                typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, new object[] { EventArgs.Empty });
+                TestSupport.Call(target, "OnClick", EventArgs.Empty);
             }
         }
 
