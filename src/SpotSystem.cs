@@ -459,7 +459,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                         if (_globalGuns != null)
                         {
                             foreach (KeyValuePair<string, Gun> g in _globalGuns)
-                                g.Value.Dispose();
+                                if (g.Value != null)
+                                    g.Value.Dispose();
                             _globalGuns.Clear();
                             _globalGuns = null;
                         }

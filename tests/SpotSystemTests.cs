@@ -37,12 +37,17 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void GunWithUnknownTypeCodeIsLeftOut()
         {
-            // Not disposed: SpotSystem.Dispose stumbles on the null gun the search caches for an
-            // unknown type.
             SpotSystem system = TestSupport.NewSystem("unknowngun.txt");
-            Assert.Equal(GunTypes.All, GunSearch.GetGunType(3));
-            SpotTask rob1 = (SpotTask)system.SpotTasks[0];
-            Assert.Equal(new[] { "gun1" }, rob1.AvailableGuns.Select(g => g.RapidName));
+            try
+            {
+                Assert.Equal(GunTypes.All, GunSearch.GetGunType(3));
+                SpotTask rob1 = (SpotTask)system.SpotTasks[0];
+                Assert.Equal(new[] { "gun1" }, rob1.AvailableGuns.Select(g => g.RapidName));
+            }
+            finally
+            {
+                system.Dispose();
+            }
         }
 
         [Fact]

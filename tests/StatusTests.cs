@@ -46,6 +46,16 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void ClosingWithAGunOfUnknownTypeThrowsNothing()
+        {
+            TestSupport.LoadController("sample");
+            VirtualController.Apply("PERS T_ROB1/SWDEFUSR gunnum gun3 := 3;");
+            TpsViewSpotWelcome view = TestSupport.OpenView(null);
+            Assert.NotNull(Status(view));
+            TestSupport.Close(view);
+        }
+
+        [Fact]
         public void UnknownSystemTypeShowsStartupError()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("badtype.txt");
