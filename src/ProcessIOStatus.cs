@@ -377,12 +377,13 @@ namespace DRAVEVIO.Robotics.Processes.Spot
       try
       {
 
-        // The tag holds the last value drawn, so the image is only reloaded when the value
-        // differs. For 0 and 1 the two string forms match in any culture.
-        if (pic.Tag == null || pic.Tag.ToString() != newVal.ToString(CultureInfo.InvariantCulture.NumberFormat))
+        // The tag holds the last value drawn with good quality, so the image is only reloaded
+        // when the value or the quality changes; any other quality clears it. For 0 and 1 the
+        // two string forms match in any culture.
+        if (pic.Tag == null || sigQ != SignalQuality.Good || pic.Tag.ToString() != newVal.ToString(CultureInfo.InvariantCulture.NumberFormat))
         {
           // tag is used to make sure that the image is only updated when changed
-          pic.Tag = newVal;
+          pic.Tag = sigQ == SignalQuality.Good ? (object)newVal : null;
           // A value of 1 with good quality shows the ok image and 0 shows the warning sign. Any
           // signal quality other than good shows the error image. A good-quality value other than
           // 0 or 1 leaves the image unchanged but still updates the tag.

@@ -67,8 +67,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 if (_digital != null)
                 {
                     _digital.Changed += new SignalChangedEventHandler(_statusSignal_Changed);
-                    // Clearing _updated lets the first change event after subscribing also set the
-                    // quality.
+                    // Clearing _updated makes the next refresh read the value and quality again.
                     _updated = false;
                 }
             }
@@ -163,18 +162,15 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         }
 
         /// <summary>
-        /// The value is always copied. Quality is taken from the event only until the first update
-        /// or change after subscribing. StatusSignalChanged is raised before _updated is set.
+        /// The value and the quality are always copied. StatusSignalChanged is raised before
+        /// _updated is set.
         /// </summary>
         private void _statusSignal_Changed(Object sender, SignalChangedEventArgs e)
         {
             try
             {
                 _currentValue = (float)(uint)e.NewSignalState.Value;
-                if (!_updated)
-                {
-                    _quality = e.NewSignalState.Quality;
-                }
+                _quality = e.NewSignalState.Quality;
                 if (StatusSignalChanged != null)
                 {
                     StatusSignalChanged(this, EventArgs.Empty);

@@ -157,5 +157,27 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 TestSupport.Close(view);
             }
         }
+
+        [Fact]
+        public void EquipmentOkIconShowsABadQualityAndItsRecovery()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("core.txt");
+            try
+            {
+                object panel = TestSupport.Field<object>(TestSupport.Field<SpotViewStatus>(view, "_spotViewStatus"), "_spotSignals");
+                PictureBox icon = TestSupport.Field<PictureBox>(panel, "_imageEquipOK");
+                foreach (string quality in new[] { "Bad", "Good" })
+                {
+                    System.Drawing.Image shown = icon.Image;
+                    VirtualController.Apply("signal di_eq1_equipment_ok 1 quality=" + quality);
+                    TestSupport.Pump();
+                    Assert.NotSame(shown, icon.Image);
+                }
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
     }
 }
