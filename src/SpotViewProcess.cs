@@ -439,9 +439,10 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 ((Menu)Menu).MenuItems[1].Enabled = AutoAppearance;
 
                 // The numpad is hidden when writes are no longer allowed, even if it is open at
-                // that moment.
+                // that moment, and shown again only while it is open (ShowDataNumpad locks the gun
+                // menu until numPad_Closed).
                 if (_numPad != null)
-                    _numPad.Visible = AutoAppearance;
+                    _numPad.Visible = AutoAppearance && !_miGun.Enabled;
 
                 _spotGroupSignals.ShiftModeAppearance();
                 _spotOutputSignals.ShiftModeAppearance();

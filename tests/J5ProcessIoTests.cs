@@ -115,6 +115,33 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void NumberPadComesBackAfterAutoOnlyWhileOpen()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j5-io.txt");
+            try
+            {
+                SpotViewProcess process = OpenProcess(view);
+                Tap(Groups(process), "go_g1_force");
+                TestSupport.Press(CmdItem(process, 0));
+                TpsCtrlNumPadWrapper pad = TestSupport.Field<TpsCtrlNumPadWrapper>(process, "_numPad");
+                foreach (string mode in new[] { "auto", "manual" })
+                {
+                    VirtualController.Apply("mode " + mode);
+                    TestSupport.Pump();
+                    Assert.Equal(mode == "manual", pad.Visible);
+                }
+                pad.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == "Cancel").PerformClick();
+                VirtualController.Apply("mode manual");
+                TestSupport.Pump();
+                Assert.False(pad.Visible);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
         public void ViewAndGunMenusRefillTheLists()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j5-io.txt");
