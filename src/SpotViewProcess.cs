@@ -352,8 +352,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                         ((Menu)Menu).MenuItems[0].Text = "123...";
                         ((Menu)Menu).MenuItems[1].Text = string.Empty;
 
-                        ((Menu)Menu).MenuItems[0].Enabled = true;
-                        ((Menu)Menu).MenuItems[1].Enabled = true;
+                        ((Menu)Menu).MenuItems[0].Enabled = AutoAppearance;
+                        ((Menu)Menu).MenuItems[1].Enabled = AutoAppearance;
                         
                     }
                     // For non-digital rows, item 0 opens the numpad and item 1 gets no handler.
