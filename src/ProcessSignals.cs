@@ -209,12 +209,12 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         {
             try
             {
-                // The last value is cached in Tag so the image is only swapped when the value
-                // changes. The culture-invariant format matches how the float Tag stringifies
-                // here.
-                if ((pic.Tag == null) || (pic.Tag.ToString() != newVal.ToString(CultureInfo.InvariantCulture.NumberFormat)))
+                // The last value drawn with good quality is cached in Tag so the image is only
+                // swapped when the value or the quality changes; any other quality clears it. The
+                // culture-invariant format matches how the float Tag stringifies here.
+                if ((pic.Tag == null) || (sigQ != SignalQuality.Ok) || (pic.Tag.ToString() != newVal.ToString(CultureInfo.InvariantCulture.NumberFormat)))
                 {
-                    pic.Tag = newVal;
+                    pic.Tag = sigQ == SignalQuality.Ok ? (object)newVal : null;
                     // A good-quality value other than 0 or 1 leaves the previous image in place.
                     if (newVal == 1 && sigQ == SignalQuality.Ok)
                     {
