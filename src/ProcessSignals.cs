@@ -79,6 +79,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             // it later.
             _multiGun = SpotViewStatus.ActiveGunNumbers.Count >= 2;
             InitializeComponent();
+            InitializeSecondGun();
         }
 
         private void InitializeComponent()
