@@ -555,18 +555,10 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 _numPad.Visible = false;
                 _spotGroupSignals.UpdateGroupValue(_numPad.Target.Text, _numPad.DialogResult == DialogResult.OK);
             }
-            catch (GeneralException ex)
-            {
-                //-1073445860
-                if (ex.HResult == -1073445860)
-                {
-                    // Only this HResult shows the failed-to-set-signal warning. Any other write
-                    // failure is ignored without a message.
-                    GTPUMessageBox.Show(this, null, string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_FAILTOSETSIGNAL")), _resourceManager.GetString("SPOT_MSGBOX_TXT_IOERROR"), MessageBoxIcon.Warning, MessageBoxButtons.OK);
-                }
-            }
             catch (Exception)
             {
+                // Any failure to write the value shows the failed-to-set-signal warning.
+                GTPUMessageBox.Show(this, null, string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_FAILTOSETSIGNAL")), _resourceManager.GetString("SPOT_MSGBOX_TXT_IOERROR"), MessageBoxIcon.Warning, MessageBoxButtons.OK);
             }
         }
         #endregion
@@ -668,14 +660,11 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 }
 
             }
-            catch (GeneralException ex)
+            catch (GeneralException)
             {
-                //-1073445860
-                if (ex.HResult == -1073445860)
-                {
-                    // Same HResult filter as in numPad_Closed. Other write failures are ignored.
-                    GTPUMessageBox.Show(this, null, string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_FAILTOSETSIGNAL")), _resourceManager.GetString("SPOT_MSGBOX_TXT_IOERROR"), MessageBoxIcon.Warning, MessageBoxButtons.OK);
-                }
+                // Any controller failure to write the output shows the failed-to-set-signal
+                // warning. Other exceptions, such as a press with no row selected, are ignored.
+                GTPUMessageBox.Show(this, null, string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_FAILTOSETSIGNAL")), _resourceManager.GetString("SPOT_MSGBOX_TXT_IOERROR"), MessageBoxIcon.Warning, MessageBoxButtons.OK);
             }
             catch (Exception)
             {
