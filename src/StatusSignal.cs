@@ -96,9 +96,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             }
         }
         /// <summary>
-        /// Zero resets and any other value sets. Only a GeneralException with this HResult is
-        /// rethrown. Other GeneralExceptions are ignored, and the cached value then keeps its
-        /// previous value.
+        /// Zero resets and any other value sets. A failed write is passed on to the caller, and
+        /// the cached value then keeps its previous value.
         /// </summary>
         public override void WriteToController( float newValue)
         {
@@ -118,12 +117,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     _quality = _digital.State.Quality;
                 }
             }
-            catch (GeneralException ge)
+            catch (GeneralException)
             {
-                if (ge.HResult == -1073445860)
-                {
-                    throw;
-                }
+                throw;
             }
             catch (System.Exception)
             {
