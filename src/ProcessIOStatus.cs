@@ -253,7 +253,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
     private void InitializeAdditionalGuns()
     {
       // With more than one active gun, the first icon moves from x 42 to x 6 and its number label
-      // is shown. This leaves room for the other icons to its right.
+      // is shown while gun 1 has equipment. This leaves room for the other icons to its right.
       if (SpotViewStatus.ActiveGunNumbers.Count > 1)
       {
         this.MoveFirstGunLeft();
@@ -359,7 +359,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
     {
       _imageEquipOK.Location = _imageEquipOK_LeftPos;
       _lblEquipOK.Location = new Point(_imageEquipOK_LeftPos.X + 22, _imageEquipOK_LeftPos.Y);
-      _lblEquipOK.Visible = true;
+      _lblEquipOK.Visible = Eq1 != null;
     }
 
     /// <summary>
