@@ -117,9 +117,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         // matching the order the images are added in InitializeComponent.
         _listViewInputSignals.SuspendLayout();
         ListViewItem item = new ListViewItem(realName);
-        // Only a value of exactly 0 or 1 with good quality picks an icon here. Any other value
-        // with good quality leaves ImageIndex at its default.
-        if (newVal == 1 && sigQ == SignalQuality.Ok)
+        // As in UpdateListViewItem, any nonzero value with good quality shows the on icon and 0
+        // shows off.
+        if (newVal != 0 && sigQ == SignalQuality.Ok)
         {
           item.ImageIndex = 1;
         }
@@ -237,7 +237,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         {
           if (String.Compare(item.Text, realName, StringComparison.Ordinal) == 0)
           {
-            // Unlike AddListViewItems, any nonzero value with good quality shows the on icon here.
+            // As in AddListViewItems, any nonzero value with good quality shows the on icon here.
             // For example, 0.5 shows on, and 0 shows off.
             if ((newVal != 0) && (sigQ == SignalQuality.Ok))
             {

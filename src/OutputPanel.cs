@@ -162,7 +162,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         _listViewOutputSignals.SuspendLayout();
         ListViewItem item = new ListViewItem(realName);
 
-        if (newVal == 1 && sigQ == SignalQuality.Ok)
+        if (newVal != 0 && sigQ == SignalQuality.Ok)
         {
           item.ImageIndex = 1;
         }
