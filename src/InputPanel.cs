@@ -275,6 +275,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         {
           if (_imageListLarge != null)
           {
+            _imageListLarge.Dispose();
             _imageListLarge = null;
           }
 
