@@ -1037,19 +1037,21 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             if (e.ButtonText == _resourceManager.GetString("COMMON_TXT_YES"))
             {
                 // The value is written to the controller before the module is saved, so the saved
-                // file holds the edit.
-                SetValue();
-                SaveModule();
-                base.ActionItem_Click(sender, e);
+                // file holds the edit. The dialog closes only when both succeed.
+                if (SetValue() && SaveModule())
+                {
+                    base.ActionItem_Click(sender, e);
+                }
             }
         }
 
 
-        private void SaveModule()
+        private bool SaveModule()
         {
             try
             {
-                using (Module mod = SpotSystem.Controller.Rapid.GetTask(_selectedTask).GetModule(_moduleName))
+                using (DRAVEVIO.Robotics.Controllers.RapidDomain.Task task = SpotSystem.Controller.Rapid.GetTask(_selectedTask))
+                using (Module mod = task.GetModule(_moduleName))
                 {
                     string filepath = "";
                     // The module file goes to HOME/Spot/<name>.sys when that file already exists,
@@ -1066,9 +1068,16 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     }
                     mod.SaveToFile(filepath);
                 }
+                return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                GTPUMessageBox.Show(this, null,
+                    string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_COMMON_UNEXPECTED"), ex.Message),
+                    _resourceManager.GetString("SPOT_MSGBOX_CAPTION_SAVEMODULE"),
+                    MessageBoxIcon.Hand,
+                    MessageBoxButtons.OK);
+                return false;
             }
         }
 
@@ -1091,23 +1100,23 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         /// </param>
         protected override void ActionItem_Click(System.Object sender, System.EventArgs e)
         {
-            SetValue();
-            base.ActionItem_Click(sender, e);
+            if (SetValue())
+            {
+                base.ActionItem_Click(sender, e);
+            }
         }
 
-        private void SetValue()
+        private bool SetValue()
         {
             Controller selectedController = SpotSystem.Controller;
             RapidData rapidDataValue = null;
+            bool written = true;
 
             try
             {
                 // Only update if data was really changed
                 if (_valueChanged)
                 {
-                    // The shared SpotData.TagInfo is updated before the controller write, so a
-                    // later Undo in any view starts from this value even if the write below fails.
-                    SpotData.TagInfo = CurrentRapidData;
                     rapidDataValue = selectedController.Rapid.GetRapidData(_selectedTask, _moduleName, _instanceName);
                     IRapidData rd;
                     rd = rapidDataValue.Value;
@@ -1125,10 +1134,20 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                         rd.FillFromString(CurrentRapidData);
                         rapidDataValue.Value = rd;
                     }
+                    // The shared SpotData.TagInfo follows only a written value, so a later Undo
+                    // starts from what the controller holds.
+                    SpotData.TagInfo = CurrentRapidData;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The dialog stays open with the edit, so the user can retry or cancel.
+                written = false;
+                GTPUMessageBox.Show(this, null,
+                    string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_COMMON_UNEXPECTED"), ex.Message),
+                    _resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
+                    MessageBoxIcon.Hand,
+                    MessageBoxButtons.OK);
             }
             finally
             {
@@ -1146,6 +1165,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             _mode = GuiMode.NormalMode;
             UpdateDataGui();
             _lvData.Refresh();
+            return written;
         }
 
         // OnClosing

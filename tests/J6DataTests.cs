@@ -128,6 +128,56 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
             }
         }
 
+        private static void AssertErrorShown()
+        {
+            string error = TestSupport.Texts.GetString("SPOT_MSGBOX_COMMON_UNEXPECTED").Split('{')[0];
+            Assert.Contains(TestSupport.MessageBoxTexts(), text => text.StartsWith(error, System.StringComparison.Ordinal));
+        }
+
+        [Fact]
+        public void FailedWriteIsShownAndKeepsTheEditAndTheListedValue()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            try
+            {
+                GTPUMasterDialog editor = OpenRecord(OpenData(view), "s2{2}");
+                Tap(Fields(editor), "tip_force :=");
+                Keys(Pad(editor), "4", "5", "0", "0", "OK");
+                // The module is reloaded with a shorter array while the record is open.
+                VirtualController.Apply("set T_ROB1/User/s2 := [[2,3500,TRUE]]");
+                TestSupport.Press(editor.ActionItem);
+                Assert.False(editor.IsDisposed);
+                AssertErrorShown();
+                TestSupport.Press(TestSupport.Field<MenuItem>(editor, "_miUndo"));
+                Assert.Equal("4000", Value(Fields(editor), "tip_force :="));
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
+        public void FailedModuleSaveIsShownAndKeepsTheEditorOpen()
+        {
+            // j6-data.txt maps no HOME folder, so the module file cannot be written.
+            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            try
+            {
+                GTPUMasterDialog editor = OpenRecord(OpenData(view), "s1");
+                TestSupport.Press(TestSupport.Field<MenuItem>(editor, "_miSaveModule"));
+                System.Windows.Forms.Application.OpenForms.OfType<GTPUMessageBox>().Single()
+                    .Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == "Yes").PerformClick();
+                TestSupport.Pump();
+                Assert.False(editor.IsDisposed);
+                AssertErrorShown();
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
         [Fact]
         public void ReadOnlyModuleRecordIsNotEditable()
         {
