@@ -259,6 +259,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				_miSimData = new MenuItem();
 				_miSimData.Text = "SimData";
 				_miSimData.Click += new EventHandler(Value_Click);
+				_mainMenu.MenuItems.Add(_miSimData);
 				_lblDataTypeValue.Text = _selectedData;
 			}
 			else if( _selectedDataTypeName == "gundata")
@@ -266,6 +267,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				_miGunData = new MenuItem();
 				_miGunData.Text = "GunData";
 				_miGunData.Click += new EventHandler(Value_Click);
+				_mainMenu.MenuItems.Add(_miGunData);
 				_lblDataTypeValue.Text = _selectedData;
 			}
 			else if( _selectedDataTypeName == "spotdata")
@@ -273,6 +275,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				_miSpotData = new MenuItem();
 				_miSpotData.Text = "SpotData";
 				_miSpotData.Click += new EventHandler(Value_Click);
+				_mainMenu.MenuItems.Add(_miSpotData);
 				_lblDataTypeValue.Text = _selectedData;
 
 			}
@@ -281,6 +284,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				_miForceData = new MenuItem();
 				_miForceData.Text = "ForceData";
 				_miForceData.Click += new EventHandler(Value_Click);
+				_mainMenu.MenuItems.Add(_miForceData);
 				_lblDataTypeValue.Text = _selectedData;
 
 			}

@@ -106,6 +106,24 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void ScreenOpenedOnOneTypeOpensTheEditorFromItsMenuItem()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            try
+            {
+                SpotViewData data = new SpotViewData(TestSupport.Field<SpotSystem>(view, "_spotSystem"), TestSupport.Texts, "T_ROB1", "spotdata");
+                data.ShowMe(TestSupport.Field<SpotViewStatus>(view, "_spotViewStatus"));
+                Tap(DataList(data), "s1");
+                TestSupport.Press(data.Menu.MenuItems.Cast<MenuItem>().Single(item => item.Text == "SpotData"));
+                Assert.NotNull(TestSupport.Field<GTPUMasterDialog>(data, "_spotEditDataView"));
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
         public void J7OkWritesTheEditedArrayElementOnly()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
