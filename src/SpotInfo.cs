@@ -145,8 +145,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         }
 
         /// <summary>
-        /// Each activation adds rows again without clearing the list, so activating twice lists
-        /// every row twice.
+        /// Each activation clears the list and fills it again, so every row is listed once.
         /// </summary>
         void ITacActivation.Activate()
         {
@@ -176,6 +175,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
             try
             {
+                _lsvInfo.Items.Clear();
                 _lsvInfo.Items.Add(new System.Windows.Forms.ListViewItem(
                     new string[] { _resourceMgr.GetString("SPOT_TXT_SYSTEMNAME"),
                                    sysProp.SystemName }));

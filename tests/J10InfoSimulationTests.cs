@@ -50,6 +50,22 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void InfoActivatedAgainListsEachRowOnce()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
+            try
+            {
+                SpotInfo info = OpenInfo(view);
+                ((DRAVEVIO.Robotics.Taf.Base.ITacActivation)info).Activate();
+                Assert.Equal(8, TestSupport.Field<System.Windows.Forms.ListView>(info, "_lsvInfo").Items.Count);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
         public void SystemXmlWithOtherRootShowsTheError()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j10-badxml.txt");
