@@ -723,10 +723,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 // the third row (Index 2) replaces values[1].
                 int a = selectedListViewItem.Index - 1;
                 string rapidData = CurrentRapidData;
-                // The record is handled as a flat comma-separated string. A field value that
-                // itself contains a comma would split into extra parts and shift every later field
-                // by one position.
-                string[] values = rapidData.TrimStart('[').TrimEnd(']').Split(',');
+                // The record is split at its top-level commas; a comma inside a string value
+                // stays part of that field.
+                string[] values = SpotData.MakeItems(rapidData);
                 values.SetValue(selectedListViewItem.SubItems[1].Text, a);
                 StringBuilder sb = new StringBuilder();
                 bool first = true;
@@ -783,9 +782,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 _lvData.Items.Add(listItem);
 
                 // Field values are matched to recordDataName by position. recordDataName must have
-                // at least as many entries as the record has comma-separated parts, or the
+                // at least as many entries as the record has fields, or the
                 // exception is swallowed and the list stops part way.
-                string[] values = rapidData.TrimStart('[').TrimEnd(']').Split(',');
+                string[] values = SpotData.MakeItems(rapidData);
                 for (int i = 0; i < values.Length; i++)
                 {
                     ListViewItem listItemToAdd = new ListViewItem();

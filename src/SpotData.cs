@@ -509,17 +509,20 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         /// </summary>
         /// <param name="rapidArray">RAPID array</param>
         /// <returns>Converted array</returns>
-        private static string[] MakeItems(string rapidArray)
+        internal static string[] MakeItems(string rapidArray)
         {
             ArrayList arrItems = new ArrayList();
             // This drops the outer brackets, so "[[1,2],[3,4]]" becomes "[1,2],[3,4]". Commas at
             // bracket depth 0 then split it into "[1,2]" and "[3,4]". An input of "[]" gives a
-            // single empty entry.
+            // single empty entry. Quoted text is passed over, so "a,b" stays one entry.
             rapidArray = rapidArray.Substring(1, rapidArray.Length - 2);
             int n = 0;
             int item = 0;
+            bool quoted = false;
             for (int i = 0; i < rapidArray.Length; i++)
             {
+                if (rapidArray[i] == '"') quoted = !quoted;
+                if (quoted) continue;
                 switch (rapidArray[i])
                 {
                     // A backslash itself is skipped and never counts as a bracket or separator.
