@@ -310,7 +310,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 {
                     _miSaveModule.Enabled = _autoAppearance = false;
                     // When editing is blocked, returning to NormalMode makes UpdateDataGui clear
-                    // the label. The pads are only hidden when the else branch there runs.
+                    // the label and hide an open pad.
                     _mode = GuiMode.NormalMode;
                     UpdateDataGui();
                 }
@@ -958,8 +958,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         {
             try
             {
-                // In Auto mode, while the program runs, or without the grant, only the hint text
-                // is cleared. The pad-show calls are skipped, so an open pad is not hidden here.
+                // In Auto mode, while the program runs, or without the grant, the hint text is
+                // cleared. The pads follow the mode, so NormalMode hides an open pad.
                 if (_spotSystem.GlobalState.OperatingMode == CtrlOperatingMode.Auto ||
                     _spotSystem.GlobalState.IsExecuting || !SpotSystem.ModRapdidDataValueGrant)
                 {
@@ -968,9 +968,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 else
                 {
                     _lblEditValue.Text = _resourceManager.GetString("SPOTDAT_TXT_TAPTOEDITVAL");
-                    ShowNumpad();
-                    ShowAlphapad();
                 }
+                ShowNumpad();
+                ShowAlphapad();
                 UpdateCmdBar();
             }
             catch (Exception)
