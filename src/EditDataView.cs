@@ -642,10 +642,11 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 }
                 else if (string.Compare(_lvData.SelectedItem.Text, "weld_timeout :=", StringComparison.Ordinal) == 0)
                 {
-                    // weld_timeout and force_time read both bounds from the controller. Each read
-                    // replaces rd, and only the last rd is disposed in finally.
+                    // weld_timeout and force_time read both bounds from the controller. The first
+                    // read is disposed before the second replaces rd; finally disposes the last.
                     rd = SpotSystem.Controller.Rapid.GetRapidData("GUI_MIN_WELD_TOUT");
                     _numPad.Min = Convert.ToDouble(rd.Value.ToString(), CultureInfo.InvariantCulture);
+                    rd.Dispose();
 
                     rd = SpotSystem.Controller.Rapid.GetRapidData("GUI_MAX_WELD_TOUT");
                     _numPad.Max = Convert.ToDouble(rd.Value.ToString(), CultureInfo.InvariantCulture);
@@ -654,6 +655,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 {
                     rd = SpotSystem.Controller.Rapid.GetRapidData("GUI_MIN_FORCE_T");
                     _numPad.Min = Convert.ToDouble(rd.Value.ToString(), CultureInfo.InvariantCulture);
+                    rd.Dispose();
 
                     rd = SpotSystem.Controller.Rapid.GetRapidData("GUI_MAX_FORCE_T");
                     _numPad.Max = Convert.ToDouble(rd.Value.ToString(), CultureInfo.InvariantCulture);

@@ -619,7 +619,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     if (this._lvData != null)
                     {
                         this._lvData.ItemActivate -= new EventHandler(this._lvData_ItemActivate);
-                        this._lvData.DoubleClick -= new EventHandler(this._lvData_DoubleClick);
+                        this._lvData.ItemActivate -= new EventHandler(this._lvData_DoubleClick);
 
                         for (int i = 0; i < this._lvData.Items.Count; i++)
                         {

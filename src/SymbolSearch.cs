@@ -81,9 +81,13 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                                 catch (GeneralException)
                                 {
                                     // A failure is rethrown only from the last module, where it
-                                    // reaches the outer handler and the method returns null.
+                                    // reaches the outer handler and the method returns null; that
+                                    // module is disposed first.
                                     if (idx == modules.Length - 1)
+                                    {
+                                        modules[idx].Dispose();
                                         throw;
+                                    }
                                 }
                             }
 
