@@ -435,8 +435,12 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				}
 
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
+				GTPUMessageBox.Show(this, null,
+					string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_OPENDATAVIEW"), ex.Message),
+					_resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
+					MessageBoxIcon.Error, MessageBoxButtons.OK);
 			}
 		}
 
@@ -590,7 +594,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				}
 
 				// Unlike Value_Click, this path does not check SelectedItem for null. Any failure
-				// is swallowed by the catch.
+				// is shown in a message box.
 				_spotEditDataView = new EditDataView(_spotSystem, _resourceManager, _spotDataListView.SelectedItem, 
 					_spotDataListView.InstanceName, _spotDataListView.RecordDataName, _spotDataListView.DataTypeName, 
 					_spotDataListView.RecordDataType, _selectedTask, _spotDataListView.ModuleName, _spotDataListView.DataIndex);
@@ -598,8 +602,12 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				_isSubscribingDialogClosing = true;
 				_spotEditDataView.ShowMe(this);
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
+				GTPUMessageBox.Show(this, null,
+					string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_OPENDATAVIEW"), ex.Message),
+					_resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
+					MessageBoxIcon.Error, MessageBoxButtons.OK);
 			}
 		}	
 
