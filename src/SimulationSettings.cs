@@ -108,40 +108,47 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		/// </summary>
 		private void SimulationMode_CheckedChanged(object sender, EventArgs e)
 		{
-			_numSimTime.Visible = false;
-			_lblSimTime.Visible = false;
-			if (sender == _rdbSimulationOff)
+			try
 			{
-				if ((sender as RadioButton).Checked)
+				_numSimTime.Visible = false;
+				_lblSimTime.Visible = false;
+				if (sender == _rdbSimulationOff)
 				{
-					EnableDisableControls(false);
+					if ((sender as RadioButton).Checked)
+					{
+						EnableDisableControls(false);
+					}
+					else
+					{
+						EnableDisableControls(true);
+					}
+					// Mode 0 is written whether the Off button was checked or unchecked. When another
+					// button is checked, its own event follows and writes its mode.
+					_simdata.Components.SetValue(new Num((0)), 0);
 				}
-				else
+				else if (sender == _rdbSimulatedWeld)
 				{
-					EnableDisableControls(true);
+					_numSimTime.Visible = true;
+					_lblSimTime.Visible = true;
+					_simdata.Components.SetValue(new Num((1)), 0);
 				}
-				// Mode 0 is written whether the Off button was checked or unchecked. When another
-				// button is checked, its own event follows and writes its mode.
-				_simdata.Components.SetValue(new Num((0)), 0);
-			}
-			else if (sender == _rdbSimulatedWeld)
-			{
-				_numSimTime.Visible = true;
-				_lblSimTime.Visible = true;
-				_simdata.Components.SetValue(new Num((1)), 0);
-			}
-			else if (sender == _rdbInhibitedWeld)
-			{
-				_simdata.Components.SetValue(new Num((2)), 0);
-			}
-			else if (sender == _rdbWeldPosition)
-			{
-				_simdata.Components.SetValue(new Num((3)), 0);
-			}
+				else if (sender == _rdbInhibitedWeld)
+				{
+					_simdata.Components.SetValue(new Num((2)), 0);
+				}
+				else if (sender == _rdbWeldPosition)
+				{
+					_simdata.Components.SetValue(new Num((3)), 0);
+				}
 			
-			// The whole record is written back to the controller, so every component of _simdata
-			// must already hold its intended value.
-			rd.Value = _simdata;
+				// The whole record is written back to the controller, so every component of _simdata
+				// must already hold its intended value.
+				rd.Value = _simdata;
+			}
+			catch (Exception exc)
+			{
+				ShowWriteError(exc);
+			}
 		}
 
 		public void Subscribe()
@@ -194,9 +201,19 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				}
 				rd.Value = _simdata;
 			}
-			catch (Exception)
+			catch (Exception exc)
 			{
+				ShowWriteError(exc);
 			}
+		}
+
+		// Tells the user that a change did not reach the controller (or that no data was loaded).
+		private void ShowWriteError(Exception exc)
+		{
+			GTPUMessageBox.Show(this, null,
+				String.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_COMMON_UNEXPECTED"), exc.Message),
+				_resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
+				MessageBoxIcon.Hand, MessageBoxButtons.OK);
 		}
 		
 		private void GlobalState_SimulatedChanged(object sender, EventArgs e)
@@ -496,8 +513,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 	            _simdata.Components.SetValue(data, 1);
 	            rd.Value = _simdata;
         	}
-        	catch(Exception)
+        	catch(Exception exc)
         	{
+        		ShowWriteError(exc);
         	}
         }
         

@@ -102,5 +102,22 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 TestSupport.Close(view);
             }
         }
+
+        [Fact]
+        public void J11ModeTappedWithoutSimdataShowsTheError()
+        {
+            SpotSystem system = TestSupport.NewSystem("j11-nosimdata.txt");
+            SimulationSettings settings = new SimulationSettings(system, TestSupport.Texts, "T_ROB2");
+            try
+            {
+                TestSupport.Field<RadioButton>(settings, "_rdbInhibitedWeld").PerformClick();
+                Assert.Single(TestSupport.MessageBoxTexts());
+            }
+            finally
+            {
+                System.Windows.Forms.Application.OpenForms.OfType<GTPUMessageBox>().ToList().ForEach(box => box.Close());
+                system.Dispose();
+            }
+        }
     }
 }
