@@ -290,9 +290,11 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		                Unsubscribe();
 		                _numSimTime.Dispose();
 		                _numSimTime = null;
-		                rd.Dispose();
+		                if (rd != null)
+		                    rd.Dispose();
 		                rd = null;
-		                _simdata.Dispose();
+		                if (_simdata != null)
+		                    _simdata.Dispose();
                         if (components != null)
                             components.Dispose();
                     }

@@ -119,5 +119,21 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 system.Dispose();
             }
         }
+
+        [Fact]
+        public void J11SettingsWithoutSimdataClose()
+        {
+            SpotSystem system = TestSupport.NewSystem("j11-nosimdata.txt");
+            try
+            {
+                SimulationSettings settings = new SimulationSettings(system, TestSupport.Texts, "T_ROB2");
+                settings.Dispose();
+                Assert.True(settings.IsDisposed);
+            }
+            finally
+            {
+                system.Dispose();
+            }
+        }
     }
 }
