@@ -420,8 +420,10 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                         }
                         catch (GeneralException ex)
                         {
-                            //ignore this exception - clearpath is handled by SPO
+                            // The clear-path code is answered as NotMoved below; any other error
+                            // is reported by the handler at the end of this method.
                             if (ex.HResult == 299014) startResult = StartResult.NotMoved;
+                            else throw;
                         }
                     }
 

@@ -95,6 +95,24 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void RoutineCallErrorIsShown()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j8-servo.txt");
+            try
+            {
+                SpotViewManualAction manual = OpenManualActions(view);
+                VirtualController.Apply("task T_ROB1 start=-1");
+                Press(GunPanel(manual), "_btnWeld");
+                string error = TestSupport.Texts.GetString("SPOT_MSGBOX_TXT_STARTSERVICEROUTINE").Split('{')[0];
+                Assert.Contains(TestSupport.MessageBoxTexts(), text => text.StartsWith(error, StringComparison.Ordinal));
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
         public void RegainRequestCallsAgainRegainingFromTheRoutine()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j8-servo.txt");

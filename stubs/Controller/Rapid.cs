@@ -220,6 +220,10 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
         public StartResult CallRoutine(string routine, RegainMode regainMode)
         {
             VirtualController.Print(string.Format("{0} CallRoutine {1} regain={2}", _task.Name, routine, regainMode));
+            if (regainMode == RegainMode.None && _task.StartError != 0)
+            {
+                throw new GeneralException(routine + " was not called", _task.StartError);
+            }
             return regainMode == RegainMode.None ? _task.Start : StartResult.Ok;
         }
 

@@ -23,11 +23,12 @@
 //   grant ModifyRapidDataValue|WriteIO granted|denied
 //       grant WriteIO denied             (a grant not listed is granted)
 //   task <name> [program=<name>] [type=normal|serviceroutine] [pp=<module>]
-//        [start=ok|notstartedatroutine|notstartedatbreakpoint|notmoved]
+//        [start=ok|notstartedatroutine|notstartedatbreakpoint|notmoved|<error code>]
 //       task T_ROB1 program=SpotProg1 type=normal pp=SpotUser start=Ok
 //       pp= (empty) means no program pointer; start= is what CallRoutine answers when called
-//       without a regain mode (with a regain mode it answers Ok). On a known task only the
-//       given options change.
+//       without a regain mode (with a regain mode it answers Ok); a number instead makes that
+//       call throw the general exception with that code. On a known task only the given
+//       options change.
 //   module <task> <name> [readonly] [hidden] [systemmodule]
 //       module T_ROB1 SpotUser
 //   record <type> <task>/<module>[,<task>/<module>...] <component>:<num|dnum|bool|string> ...
@@ -148,6 +149,7 @@ namespace DRAVEVIO.Robotics.Controllers
         public string PpModule = string.Empty;
         public ExecutionType Type = ExecutionType.Normal;
         public StartResult Start = StartResult.Ok;
+        public int StartError;
         public List<ModuleInfo> Modules = new List<ModuleInfo>();
     }
 
@@ -377,7 +379,11 @@ namespace DRAVEVIO.Robotics.Controllers
                         task.PpModule = value;
                         break;
                     case "start":
-                        task.Start = Parse<StartResult>(value);
+                        int.TryParse(value, out task.StartError);
+                        if (task.StartError == 0)
+                        {
+                            task.Start = Parse<StartResult>(value);
+                        }
                         break;
                     default:
                         throw new GeneralException("unknown task option: " + option);
