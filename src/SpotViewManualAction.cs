@@ -91,12 +91,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				_gunType = GunTypes.All;
 			}
 
-			// The flag is static and is only ever set to true here, never cleared, so a value left
-			// by an earlier instance survives when this condition is false.
-			if (!_spotSystem.GlobalState.OperatingMode.Equals(CtrlOperatingMode.Auto) && !_spotSystem.GlobalState.IsExecuting)  //BugzId: 36770
-			{
-				_autoAppearance = true;
-			}
+			// The flag is static, so it is set here from the current mode and execution state; a
+			// value left by an earlier instance does not carry over.
+			_autoAppearance = !_spotSystem.GlobalState.OperatingMode.Equals(CtrlOperatingMode.Auto) && !_spotSystem.GlobalState.IsExecuting;  //BugzId: 36770
 
 			// Controls must exist before UpdateCheckedTask writes the task label and menu checks.
 			InitializeComponent();

@@ -166,6 +166,25 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
             }
         }
 
+        [Fact]
+        public void OpenedInAutoAfterManualStartsGreyed()
+        {
+            SpotSystem system = TestSupport.NewSystem("j8-servo.txt");
+            try
+            {
+                new SpotViewManualAction(system, TestSupport.Texts, null).Dispose();
+                VirtualController.Apply("mode auto");
+                using (SpotViewManualAction manual = new SpotViewManualAction(system, TestSupport.Texts, null))
+                {
+                    Assert.False(TestSupport.Field<System.Windows.Forms.Button>(GunPanel(manual), "_btnWeld").Enabled);
+                }
+            }
+            finally
+            {
+                system.Dispose();
+            }
+        }
+
         [Theory]
         [InlineData("j8-pneu.txt", "PneumaticGunPanel", true)]
         [InlineData("j8-servo.txt", "ServoGunPanel", false)]
