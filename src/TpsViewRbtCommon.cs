@@ -98,10 +98,10 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
         public void SetLabelTime(string Time)
         {
-            _labelSimulated.Text = Time;
-            _labelSimulated.ForeColor = Color.Black;
-            _labelSimulated.TextAlignment = ContentAlignment.TopLeft;
-            _labelSimulated.Visible = true;
+            _labelTime.Text = Time;
+            _labelTime.ForeColor = Color.Black;
+            _labelTime.TextAlignment = ContentAlignment.TopLeft;
+            _labelTime.Visible = true;
         }
 
         /// <summary>

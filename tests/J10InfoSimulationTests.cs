@@ -104,6 +104,24 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void J11HeaderShowsTimeBesideTheSimulationText()
+        {
+            TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
+            try
+            {
+                VirtualController.Apply("set T_ROB1/SWDEFUSR/curr_simdata := [1,1,FALSE,FALSE]");
+                TestSupport.Pump();
+                Status(view).SetLabelTime("12:00");
+                Assert.Equal("12:00", TestSupport.Field<TpsLabel>(Status(view), "_labelTime").Text);
+                Assert.Equal(TestSupport.Texts.GetString("SPOTSTAT_TXT_ACT"), TestSupport.Field<TpsLabel>(Status(view), "_labelSimulated").Text);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
         public void J11ModeTappedWithoutSimdataShowsTheError()
         {
             SpotSystem system = TestSupport.NewSystem("j11-nosimdata.txt");
