@@ -221,9 +221,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             }
             catch (Exception)
             {
-                // Assumes the panel sits two levels deep in a parent chain; with no grandparent
-                // this call itself throws out of the handler.
-                GTPUMessageBox.Show(this.Parent.Parent, null, _resourceManager.GetString("SPOT_MSGBOX_TXT_MODECHANGEERROR"), _resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"), MessageBoxIcon.Error, MessageBoxButtons.OK);
+                // The panel itself is the owner: the constructor calls this before the panel has
+                // a parent.
+                GTPUMessageBox.Show(this, null, _resourceManager.GetString("SPOT_MSGBOX_TXT_MODECHANGEERROR"), _resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"), MessageBoxIcon.Error, MessageBoxButtons.OK);
             }
         }
         /// <summary>

@@ -395,9 +395,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             }
             catch (Exception)
             {
-                // Parent.Parent is used as the owner, so this assumes the panel sits two levels
-                // deep in a parent chain when the mode changes.
-                Tps.Windows.Forms.GTPUMessageBox.Show(this.Parent.Parent, null, _resourceManager.GetString("SPOT_MSGBOX_TXT_manualModeCHANGEERROR"), _resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"), MessageBoxIcon.Error, MessageBoxButtons.OK);
+                // The panel itself is the owner: the constructor calls this before the panel has
+                // a parent.
+                Tps.Windows.Forms.GTPUMessageBox.Show(this, null, _resourceManager.GetString("SPOT_MSGBOX_TXT_manualModeCHANGEERROR"), _resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"), MessageBoxIcon.Error, MessageBoxButtons.OK);
             }
         }
 		
