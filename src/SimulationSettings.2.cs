@@ -679,10 +679,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                             _introPanel.Dispose();
                             _introPanel = null;
                         }
-                        if (_resourceManager != null)
-                        {
-                            _resourceManager = null;
-                        }
                         if (_spotSystem != null)
                         {
                             _spotSystem.GlobalState.OperatingModeChanged -= new System.EventHandler(on_GlobalState_OperatingModeChanged);
@@ -692,14 +688,18 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                             _spotSystem.Dispose();
                             _spotSystem = null;
                         }
+                        if (_resourceManager != null)
+                        {
+                            _resourceManager = null;
+                        }
                     }
                     base.Dispose(disposing);
                 }
             }
             catch(Exception exc)
             {
-                // Needs the resource manager, which is already null if the error comes after it
-                // was cleared.
+                // Needs the resource manager, which is cleared after the spot system is disposed,
+                // so it is still there for an error from any step before.
                 GTPUMessageBox.Show(Parent.Parent,
                     (MessageBoxEventHandler)null,
                     _resourceManager.GetString("SPOT_MSGBOX_TXT_CLOSINGDOWN") + exc.Message,
