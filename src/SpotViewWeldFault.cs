@@ -131,6 +131,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
 					if (this._lvEventLog != null)
 					{
+						// The listed messages are held by their items' Tags until the list goes.
+						foreach (ListViewItem item in this._lvEventLog.Items)
+							((EventLogMessage)item.Tag).Dispose();
 						this._lvEventLog.Dispose();
 						this._lvEventLog = null;
 					}
@@ -286,13 +289,11 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				// event log category
 				eventLogCategory = this._controller.EventLog.GetCategory(cat);
 
-				// Each message is disposed right after it is added, so the list item's Tag holds a
-				// message that has already been disposed.
+				// A listed message is kept in its item's Tag; AddEventMessageToListView disposes
+				// one it does not list.
 				foreach (EventLogMessage message in eventLogCategory.Messages)
 				{
 					AddEventMessageToListView(message, false);
-
-					message.Dispose();
 				}
 			}
 			catch (Exception)
@@ -309,7 +310,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		}
 
 		/// <summary>
-		/// Adds the event message to list view.
+		/// Adds the event message to list view. The item's Tag keeps the message until the item
+		/// is removed or the dialog is disposed; a message outside the weld range is disposed.
 		/// </summary>
 		/// <param name="msg">The message.</param>
 		/// <param name="refresh">Indicates if refresh is needed.</param>
@@ -350,6 +352,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 					// if so, remove LastItem
 					if (noOfItemsAdded >= _maxNoOfWeldFaults)
 					{
+						((EventLogMessage)this._lvEventLog.Items[noOfItemsAdded - 1].Tag).Dispose();
 						this._lvEventLog.Items[noOfItemsAdded - 1].Dispose();
 						this._lvEventLog.Items[noOfItemsAdded - 1] = null;
 						--noOfItemsAdded;
@@ -370,12 +373,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 						// messages arrive oldest first or newest last.
 						for (int i = 0; i < noOfItemsAdded; i++)
 						{
-							// Reading the Tag back and disposing it means later comparisons work
-							// on messages that may already be released.
 							tagMessage = (EventLogMessage)this._lvEventLog.Items[i].Tag;
 							int tagSeq = tagMessage.SequenceNumber;
-							tagMessage.Dispose();
-							tagMessage = null;
 
 							// Incoming event is newer than tag event, insert at the top
 							if (msg.SequenceNumber > tagSeq)
@@ -405,19 +404,13 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 						this._lvEventLog.Refresh();
 					}
 				}
+				else
+				{
+					msg.Dispose();
+				}
 			}
 			catch (Exception)
 			{
-			}
-			finally
-			{
-				// Covers an exception thrown between reading a tag message and disposing it inside
-				// the loop.
-				if (tagMessage != null)
-				{
-					tagMessage.Dispose();
-					tagMessage = null;
-				}
 			}
 		}
 
@@ -479,6 +472,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				if (category == CategoryType.Process)
 				{
 					AddEventMessageToListView(message, true);
+					// The list now owns the message.
+					message = null;
 				}
 			}
 			catch (Exception)
@@ -486,8 +481,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			}
 			finally
 			{
-				// The message from the event args is disposed here on every path, whether or not
-				// it was added to the list.
+				// The message from the event args is disposed here unless it was handed to the
+				// list.
 				if (message != null)
 				{
 					message.Dispose();
@@ -524,15 +519,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			}
 			catch (Exception)
 			{
-			}
-			finally
-			{
-				// Disposes the message taken from the selected item's Tag after it has been shown.
-				if (message != null)
-				{
-					message.Dispose();
-					message = null;
-				}
 			}
 		}
 

@@ -28,6 +28,16 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
             return List(log).Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
         }
 
+        /// <summary>Taps the row of that code and gives the title the opened message shows.</summary>
+        private static string OpenTitle(SpotViewWeldFault log, string code)
+        {
+            ListViewItem row = List(log).Items.Cast<ListViewItem>().Single(i => i.Text == code);
+            row.Selected = false;
+            row.Selected = true;
+            TestSupport.Pump();
+            return TestSupport.Field<System.Windows.Forms.Label>(TestSupport.Field<SpotEventMessage>(log, "_eventMessage"), "_lblMessageTitle").Text;
+        }
+
         [Fact]
         public void J9LogListsProcessMessages600To749NewestFirst()
         {
@@ -56,6 +66,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 VirtualController.Apply("event Common 620 Information now next Program stopped | <Message><Title>Program stopped</Title></Message>");
                 TestSupport.Pump();
                 Assert.Equal(new[] { "610", "700", "749", "600" }, Codes(log));
+                Assert.Equal("Weld timer ready", OpenTitle(log, "700"));
+                Assert.Equal("Gun 1 pressure low", OpenTitle(log, "610"));
             }
             finally
             {
@@ -80,6 +92,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 Assert.Equal("Description\r\nCurrent below limit.\r\n\r\nConsequences\r\nSpot not welded.\r\n\r\n"
                     + "Causes\r\nWorn tips.\r\n\r\nActions\r\nCheck the tips.\r\n\r\n",
                     TestSupport.Field<TextBox>(message, "_messageText").Text);
+                Assert.Equal("Weld current low", OpenTitle(log, "600"));
+
             }
             finally
             {

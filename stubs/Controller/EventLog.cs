@@ -1,5 +1,6 @@
 // Stand-in for the robot controller SDK: the event log with its categories and messages, read
-// from the shared virtual controller. Messages stay readable after Dispose.
+// from the shared virtual controller. Each read hands out new message objects, as a controller
+// does; a message read after its Dispose throws ObjectDisposedException.
 using System;
 using System.Linq;
 
@@ -47,7 +48,7 @@ namespace DRAVEVIO.Robotics.Controllers.EventLogDomain
         {
             lock (VirtualController.Sync)
             {
-                return new EventLogCategory(_state.Messages.Where(m => m.CategoryType == category).OrderBy(m => m.SequenceNumber).ToArray());
+                return new EventLogCategory(_state.Messages.Where(m => m.CategoryType == category).OrderBy(m => m.SequenceNumber).Select(m => m.Copy()).ToArray());
             }
         }
     }
@@ -69,33 +70,56 @@ namespace DRAVEVIO.Robotics.Controllers.EventLogDomain
 
     public class EventLogMessage : IDisposable
     {
+        private readonly int _number;
+        private readonly EventLogEntryType _type;
+        private readonly DateTime _timeStamp;
+        private readonly int _sequenceNumber;
+        private readonly string _title;
+        private readonly string _body;
+        private bool _disposed;
+
         internal EventLogMessage(CategoryType category, int number, EventLogEntryType type, DateTime timeStamp, int sequenceNumber, string title, string body)
         {
             CategoryType = category;
-            Number = number;
-            Type = type;
-            TimeStamp = timeStamp;
-            SequenceNumber = sequenceNumber;
-            Title = title;
-            Body = body;
+            _number = number;
+            _type = type;
+            _timeStamp = timeStamp;
+            _sequenceNumber = sequenceNumber;
+            _title = title;
+            _body = body;
         }
 
         public CategoryType CategoryType { get; private set; }
 
-        public int Number { get; private set; }
+        public int Number { get { return Live(_number); } }
 
-        public EventLogEntryType Type { get; private set; }
+        public EventLogEntryType Type { get { return Live(_type); } }
 
-        public DateTime TimeStamp { get; private set; }
+        public DateTime TimeStamp { get { return Live(_timeStamp); } }
 
-        public int SequenceNumber { get; private set; }
+        public int SequenceNumber { get { return Live(_sequenceNumber); } }
 
-        public string Title { get; private set; }
+        public string Title { get { return Live(_title); } }
 
-        public string Body { get; private set; }
+        public string Body { get { return Live(_body); } }
+
+        internal EventLogMessage Copy()
+        {
+            return new EventLogMessage(CategoryType, _number, _type, _timeStamp, _sequenceNumber, _title, _body);
+        }
+
+        private T Live<T>(T value)
+        {
+            if (_disposed)
+            {
+                throw new ObjectDisposedException("EventLogMessage");
+            }
+            return value;
+        }
 
         public void Dispose()
         {
+            _disposed = true;
         }
     }
 }

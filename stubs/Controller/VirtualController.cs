@@ -576,7 +576,7 @@ namespace DRAVEVIO.Robotics.Controllers
                 EventHandler<MessageWrittenEventArgs> handler = MessageWritten;
                 if (handler != null)
                 {
-                    handler(this, new MessageWrittenEventArgs(message));
+                    handler(this, new MessageWrittenEventArgs(message.Copy()));
                 }
             };
         }
