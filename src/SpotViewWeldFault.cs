@@ -354,7 +354,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 					{
 						((EventLogMessage)this._lvEventLog.Items[noOfItemsAdded - 1].Tag).Dispose();
 						this._lvEventLog.Items[noOfItemsAdded - 1].Dispose();
-						this._lvEventLog.Items[noOfItemsAdded - 1] = null;
+						this._lvEventLog.Items.RemoveAt(noOfItemsAdded - 1);
 						--noOfItemsAdded;
 					}
 

@@ -76,6 +76,31 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void FullListDropsItsOldestForANewMessage()
+        {
+            TestSupport.LoadController("j9-log.txt");
+            for (int i = 0; i < 17; i++)
+            {
+                VirtualController.Apply("event Process 601 Error now next Weld current low | <Message/>");
+            }
+            TpsViewSpotWelcome view = TestSupport.OpenView(null);
+            try
+            {
+                SpotViewWeldFault log = OpenLog(view);
+                VirtualController.Apply("event Process 610 Warning now next Gun 1 pressure low | <Message/>");
+                TestSupport.Pump();
+                string[] codes = Codes(log);
+                Assert.Equal(20, codes.Length);
+                Assert.Equal("610", codes[0]);
+                Assert.Equal("749", codes[19]);
+            }
+            finally
+            {
+                TestSupport.Close(view);
+            }
+        }
+
+        [Fact]
         public void ActivatingARowShowsTheMessageSections()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j9-log.txt");

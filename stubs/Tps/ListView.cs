@@ -221,23 +221,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             get { return _list.Items.Count; }
         }
 
-        /// <summary>
-        /// Setting an item to null removes it.
-        /// </summary>
         public ListViewItem this[int index]
         {
             get { return (ListViewItem)_list.Items[index]; }
-            set
-            {
-                if (value == null)
-                {
-                    _list.Items.RemoveAt(index);
-                }
-                else
-                {
-                    _list.Items[index] = value;
-                }
-            }
         }
 
         public ListViewItem Add(ListViewItem item)
@@ -250,6 +236,11 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         {
             _list.Items.Insert(index, item);
             return item;
+        }
+
+        public void RemoveAt(int index)
+        {
+            _list.Items.RemoveAt(index);
         }
 
         public void Clear()
