@@ -171,12 +171,15 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 tr.XmlResolver = null;
             }
             StringBuilder sb = new StringBuilder();
-            while (tr.Read())
+            // ReadString on an element whose content starts with a child (the root of the normal
+            // <Message><Description>..</Description>..</Message> shape) stops on that child's
+            // start tag: the loop then takes it as it is instead of reading past it.
+            while ((tr.NodeType == XmlNodeType.Element && !tr.IsEmptyElement) || tr.Read())
             {
                 if (tr.NodeType == XmlNodeType.Element)
                 {
-                    // ReadString gives the element's text and moves the reader past it; elements
-                    // with empty text are dropped.
+                    // ReadString gives the element's text up to its end tag or first child;
+                    // elements with empty text are dropped.
                     string s = tr.ReadString();
                     if (!string.IsNullOrEmpty(s))
                     {

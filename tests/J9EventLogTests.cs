@@ -119,6 +119,13 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                     TestSupport.Field<TextBox>(message, "_messageText").Text);
                 Assert.Equal("Weld current low", OpenTitle(log, "600"));
 
+                // A body whose first section is the root's first child.
+                VirtualController.Apply("event Process 733 Warning now next Air pressure low | <Message><Description>Air low.</Description><Actions>Check the air.</Actions></Message>");
+                TestSupport.Pump();
+                OpenTitle(log, "733");
+                Assert.Equal("Description\r\nAir low.\r\n\r\nActions\r\nCheck the air.\r\n\r\n",
+                    TestSupport.Field<TextBox>(TestSupport.Field<SpotEventMessage>(log, "_eventMessage"), "_messageText").Text);
+
             }
             finally
             {
