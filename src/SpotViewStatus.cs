@@ -55,11 +55,17 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		private GroupBox _groupBoxManAction;
 
         /// <summary>
-        /// Static list replaced by each constructor and cleared and set to null in Dispose, so
-        /// every reader through ActiveGunNumbers sees the newest instance's list, or null after
-        /// that instance is disposed.
+        /// Static list replaced by each constructor and cleared and set to null when that
+        /// instance is disposed, so every reader through ActiveGunNumbers sees the newest
+        /// instance's list, or null after that instance is disposed.
         /// </summary>
         private static List<int> _activeGunNumbers;
+        /// <summary>
+        /// This instance's own gun list and subscribed task: another instance may have replaced
+        /// the statics since, and this one's Unsubscribe and Dispose leave that one's alone.
+        /// </summary>
+        private List<int> _ownActiveGunNumbers;
+        private SpotTask _subscribedTask;
 		private bool _isSubscribing = false;
         private bool _isSubscribingDialogClosing = false;
 		private bool _showCloseButton;
@@ -115,7 +121,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			_resourceManager = resourceManager;
 			_spotSystem = spotSys;
 			_showCloseButton = showCloseButton;
-            _activeGunNumbers = new List<int>();
+            _activeGunNumbers = _ownActiveGunNumbers = new List<int>();
 
             // If this is the first welcome window shown (selected task
             // from the property window is null).
@@ -163,8 +169,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 {
                     if (disposing)
                     {
-                        // Unsubscribe runs first, while _spotSystem and _selectedSpotTask are
-                        // still set. Both are set to null further down.
+                        // Unsubscribe runs first, while _spotSystem is still set. It is set to
+                        // null further down.
                         Unsubscribe();
                         if (_spotProgram != null)
                         {
@@ -250,14 +256,18 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                             _mainMenu.Dispose();
                             _mainMenu = null;
                         }
-                        // This clears the static list that other views read through
-                        // ActiveGunNumbers. After this it stays null until a new instance is
+                        // This clears the static list and task that other views read through
+                        // ActiveGunNumbers and SelectedSpotTask, unless a newer instance has
+                        // replaced them. After this they stay null until a new instance is
                         // constructed.
-                        _activeGunNumbers.Clear();
-                        _activeGunNumbers = null;
+                        if (_activeGunNumbers == _ownActiveGunNumbers)
+                        {
+                            _activeGunNumbers.Clear();
+                            _activeGunNumbers = null;
+                            _selectedSpotTask = null;
+                        }
                         _spotSystem = null;
                         _resourceManager = null;
-                        _selectedSpotTask = null;
                         _spotInfo = null;
                     }
 
@@ -465,6 +475,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                                 ActivateTaskSubscriptionsInController(task);
 
                                 _selectedSpotTask = task;
+                                _subscribedTask = task;
                             }
                         }
                     }
@@ -1122,6 +1133,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			// The flag keeps handlers from being attached twice when Subscribe is called again.
 			if (!_isSubscribing)
 			{
+				_subscribedTask = _selectedSpotTask;
 				// The task is subscribed in the controller before any local handlers are attached.
 				ActivateTaskSubscriptionsInController(_selectedSpotTask);
 				ActivateStatusSignalSubscriptionsInController();
@@ -1173,13 +1185,13 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 					_spotSystem.GlobalState.ExecutionStatusChanged -= new EventHandler(on_ExecutionStatusChanged);
 					_spotSystem.GlobalState.SimulatedChanged -= new EventHandler(on_SimulatedChanged);
 				}
-				_selectedSpotTask.CurrentSpotChanged -= new EventHandler(on_CurrentSpotChanged);
-				_selectedSpotTask.CurrentTargetChanged -= new EventHandler(on_CurrentTargetChanged);
-				_selectedSpotTask.CurrentGunChanged -= new EventHandler(on_CurrentGunChanged);
-				_selectedSpotTask.WeldingStateChanged -= new EventHandler(on_WeldingStateChanged);
-				_selectedSpotTask.CurrentFaultChanged -= new EventHandler(on_CurrentFaultChanged);
-				_selectedSpotTask.CurrentFaultTypeChanged -= new EventHandler(on_CurrentFaultChanged);
-				_selectedSpotTask.CurrentProcHookChanged -= new EventHandler(on_CurrentProcHookChanged);
+				_subscribedTask.CurrentSpotChanged -= new EventHandler(on_CurrentSpotChanged);
+				_subscribedTask.CurrentTargetChanged -= new EventHandler(on_CurrentTargetChanged);
+				_subscribedTask.CurrentGunChanged -= new EventHandler(on_CurrentGunChanged);
+				_subscribedTask.WeldingStateChanged -= new EventHandler(on_WeldingStateChanged);
+				_subscribedTask.CurrentFaultChanged -= new EventHandler(on_CurrentFaultChanged);
+				_subscribedTask.CurrentFaultTypeChanged -= new EventHandler(on_CurrentFaultChanged);
+				_subscribedTask.CurrentProcHookChanged -= new EventHandler(on_CurrentProcHookChanged);
 
 
 				foreach (Equipment equipment in _spotSystem.Equipments)
@@ -1190,7 +1202,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				// Status signals are unsubscribed in the controller for every equipment entry that
 				// is not null.
 				DeActivateStatusSignalSubscriptionsInController();
-				DeActivateTaskSubscriptionsInController(_selectedSpotTask);
+				DeActivateTaskSubscriptionsInController(_subscribedTask);
 
 				
 				if (_weldProgress.SimSettingsControl != null)

@@ -257,6 +257,21 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void DisposingOneOfTwoStatusScreensLeavesTheOtherFollowing()
+        {
+            SpotSystem system = TestSupport.NewSystem("core.txt");
+            SpotViewStatus first = new SpotViewStatus(system, TestSupport.Texts, "T_ROB1", false);
+            SpotViewStatus second = new SpotViewStatus(system, TestSupport.Texts, "T_ROB2", false);
+            first.Dispose();
+            Assert.NotNull(SpotViewStatus.ActiveGunNumbers);
+            VirtualController.Apply("set T_ROB2/SWBAS_I/curr_target := \"p9\"");
+            TestSupport.Pump();
+            Assert.Equal("p9", Label(TestSupport.Field<object>(second, "_spotInstruction"), "_lblTargetValue"));
+            second.Dispose();
+            system.Dispose();
+        }
+
+        [Fact]
         public void ActivateRereadsWhatChangedWhileHidden()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("core.txt");
