@@ -145,7 +145,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
             // Only sets the flag to true, when the controller is neither in Auto nor executing.
             // Otherwise the static value left by an earlier instance stays until
-            // UpdateModeAppearance runs.
+            // UpdateModeAppearance runs below.
             if (_spotSystem.GlobalState.OperatingMode != CtrlOperatingMode.Auto && 
                 !_spotSystem.GlobalState.IsExecuting)
             {
@@ -153,10 +153,12 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             }
 
 			// The order matters. The menu items must exist before UpdateCheckedTask can check one
-			// of them, and Subscribe uses _weldProgress and _selectedSpotTask, which need to be
-			// set by this point.
+			// of them, UpdateModeAppearance sets the flag and the manual actions button for the
+			// current mode, and Subscribe uses _weldProgress and _selectedSpotTask, which need to
+			// be set by this point.
 			InitializeComponent();
             UpdateCheckedTask(_selectedTask);
+			UpdateModeAppearance();
 			Subscribe();
 		}
 

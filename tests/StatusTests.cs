@@ -227,6 +227,17 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
+        public void StatusOpenedInAutoLocksManualActions()
+        {
+            SpotSystem system = TestSupport.NewSystem("core.txt");
+            VirtualController.Apply("mode auto");
+            SpotViewStatus status = new SpotViewStatus(system, TestSupport.Texts, null, false);
+            Assert.False(TestSupport.Field<TpsCtrlPicButtonEx>(status, "_btnManAction").Enabled);
+            status.Dispose();
+            system.Dispose();
+        }
+
+        [Fact]
         public void TaskMenuMovesScreenToOtherTask()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("core.txt");
