@@ -160,9 +160,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 // A new view is built on every click, so it reads the fault list at the moment the
                 // button is pressed.
                 _spotViewWeldFault = new SpotViewWeldFault(_spotSystem, _resourceManager);
-                _spotViewWeldFault.Closing += new CancelEventHandler(OnFaultDialogClosing);
-                // The flag is false at this point, so this adds a second Closing handler besides
-                // the one added just above.
                 SubscribeDialogClosing();
                 // The view is shown on the grandparent control, so this panel must sit two levels
                 // deep in a parent chain when clicked.

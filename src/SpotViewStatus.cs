@@ -802,7 +802,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				// The view is opened for the currently selected task. The constructor state
 				// decides whether the manual actions button is enabled at all.
 				_spotViewManualActions = new SpotViewManualAction(_spotSystem, _resourceManager, _selectedTask);
-				_spotViewManualActions.Closing += new CancelEventHandler(OnSpotDialogClosing);
                 SubscribeDialogClosing(sender);
 				_spotViewManualActions.ShowMe(this); 
 			}
@@ -863,8 +862,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		/// </summary>
         private void SubscribeDialogClosing(object sender)
         {
-            // The extra Closing subscription is made only when the manual actions button was the
-            // sender. The flag stops it from being added a second time.
+            // The manual actions view's Closing subscription is made here, only when the manual
+            // actions button was the sender. The flag stops it from being added a second time.
             if (!_isSubscribingDialogClosing)
             {
                 if (sender == _btnManAction) 
