@@ -367,19 +367,17 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 					}
 					else
 					{
-						// Only the first item is compared for insertion at the top; for example,
-						// with sequence numbers 50, 40, 30 listed, an incoming 45 is not placed
-						// before 40 and instead goes to the end, so ordering holds only when
-						// messages arrive oldest first or newest last.
+						// The item goes before the first listed message it is newer than, so the
+						// list stays newest first: with 50, 40, 30 listed, 45 goes before 40.
 						for (int i = 0; i < noOfItemsAdded; i++)
 						{
 							tagMessage = (EventLogMessage)this._lvEventLog.Items[i].Tag;
 							int tagSeq = tagMessage.SequenceNumber;
 
-							// Incoming event is newer than tag event, insert at the top
+							// Incoming event is newer than tag event, insert before it
 							if (msg.SequenceNumber > tagSeq)
 							{
-								this._lvEventLog.Items.Insert(0, item);
+								this._lvEventLog.Items.Insert(i, item);
 								break;
 							}
 
