@@ -297,13 +297,14 @@ namespace DRAVEVIO.Robotics.Processes.Spot {
                                 sb.Append(", ");
                             }
                             // An entry equal to "curr_spotdata" discards every name collected
-                            // before it and is not itself shown.
+                            // before it and is not itself shown; the next name starts the list
+                            // again, with no separator before it.
                             if (spots[i] == "curr_spotdata") {
                                 sb.Remove(0, sb.Length);
                             } else {
                                 sb.Append(spots[i]);
                             }
-                            isFirstOccurance = false;
+                            isFirstOccurance = sb.Length == 0;
                         }
                     }
                 }
