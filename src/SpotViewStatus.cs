@@ -686,13 +686,16 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				if (SpotSystem.AbortInit)
 					return;
 
-				GTPUMessageBox.Show(this, null, String.Format(
+				// This handler runs on the controller's event thread: the box is shown on the UI
+				// thread, with its texts read now.
+				string text = String.Format(
 						CultureInfo.InvariantCulture.NumberFormat,
 						_resourceManager.GetString("SPOT_MSGBOX_TXT_STATUSSIGNALCHANGEERROR"),
-					exc.ToString()),
-					_resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
+					exc.ToString());
+				string caption = _resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED");
+				BeginInvoke(new EventHandler((s, a) => GTPUMessageBox.Show(this, null, text, caption,
 					MessageBoxIcon.Error,
-					MessageBoxButtons.OK);
+					MessageBoxButtons.OK)));
 			}
 		}
 
