@@ -125,7 +125,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 OpenTitle(log, "733");
                 Assert.Equal("Description\r\nAir low.\r\n\r\nActions\r\nCheck the air.\r\n\r\n",
                     TestSupport.Field<TextBox>(TestSupport.Field<SpotEventMessage>(log, "_eventMessage"), "_messageText").Text);
-
             }
             finally
             {
