@@ -72,8 +72,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
             try
             {
                 OpenInfo(view);
-                string error = TestSupport.Texts.GetString("SPOT_MSGBOX_TXT_OPENDATAVIEW").Split('{')[0];
-                Assert.Contains(TestSupport.MessageBoxTexts(), text => text.StartsWith(error, StringComparison.Ordinal));
+                TestSupport.AssertBoxShown("SPOT_MSGBOX_TXT_OPENDATAVIEW");
                 Assert.False(Status(view).IsDisposed);
             }
             finally

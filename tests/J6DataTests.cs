@@ -146,12 +146,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
             }
         }
 
-        private static void AssertErrorShown()
-        {
-            string error = TestSupport.Texts.GetString("SPOT_MSGBOX_COMMON_UNEXPECTED").Split('{')[0];
-            Assert.Contains(TestSupport.MessageBoxTexts(), text => text.StartsWith(error, System.StringComparison.Ordinal));
-        }
-
         [Fact]
         public void FailedWriteIsShownAndKeepsTheEditAndTheListedValue()
         {
@@ -165,7 +159,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 VirtualController.Apply("set T_ROB1/User/s2 := [[2,3500,TRUE]]");
                 TestSupport.Press(editor.ActionItem);
                 Assert.False(editor.IsDisposed);
-                AssertErrorShown();
+                TestSupport.AssertBoxShown("SPOT_MSGBOX_COMMON_UNEXPECTED");
                 TestSupport.Press(TestSupport.Field<MenuItem>(editor, "_miUndo"));
                 Assert.Equal("4000", Value(Fields(editor), "tip_force :="));
             }
@@ -188,7 +182,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                     .Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == "Yes").PerformClick();
                 TestSupport.Pump();
                 Assert.False(editor.IsDisposed);
-                AssertErrorShown();
+                TestSupport.AssertBoxShown("SPOT_MSGBOX_COMMON_UNEXPECTED");
             }
             finally
             {

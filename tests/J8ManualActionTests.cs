@@ -103,8 +103,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 SpotViewManualAction manual = OpenManualActions(view);
                 VirtualController.Apply("task T_ROB1 start=-1");
                 Press(GunPanel(manual), "_btnWeld");
-                string error = TestSupport.Texts.GetString("SPOT_MSGBOX_TXT_STARTSERVICEROUTINE").Split('{')[0];
-                Assert.Contains(TestSupport.MessageBoxTexts(), text => text.StartsWith(error, StringComparison.Ordinal));
+                TestSupport.AssertBoxShown("SPOT_MSGBOX_TXT_STARTSERVICEROUTINE");
             }
             finally
             {

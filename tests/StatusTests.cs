@@ -62,8 +62,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
             try
             {
                 Assert.Null(Status(view));
-                string startupError = TestSupport.Texts.GetString("SPOT_MSGBOX_TXT_STARTUPNOK").Split('{')[0];
-                Assert.Contains(TestSupport.MessageBoxTexts(), text => text.StartsWith(startupError, StringComparison.Ordinal));
+                TestSupport.AssertBoxShown("SPOT_MSGBOX_TXT_STARTUPNOK");
             }
             finally
             {

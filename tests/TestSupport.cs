@@ -92,6 +92,13 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 .Select(box => box.Controls["MessageText"].Text).ToList();
         }
 
+        /// <summary>Asserts that an open message box shows the text of that key (up to its first argument).</summary>
+        internal static void AssertBoxShown(string key)
+        {
+            string text = Texts.GetString(key).Split('{')[0];
+            Xunit.Assert.Contains(MessageBoxTexts(), shown => shown.StartsWith(text, StringComparison.Ordinal));
+        }
+
         /// <summary>Presses the menu or command-bar item as the pendant does.</summary>
         internal static void Press(DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem item)
         {
