@@ -1477,7 +1477,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             _systemSignals = new ArrayList();
 
             string filePath;
-            string fileName;
+            string signalType;
             string caption;
             string typeString;
             string gun;
@@ -1553,12 +1553,11 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                                 caption = configXmlReader.GetAttribute("caption");
                                 typeString = configXmlReader.GetAttribute("gunType");
                                 gun = configXmlReader.GetAttribute("gunnum");
-                                // The local named fileName holds the signalType attribute.
-                                fileName = configXmlReader.GetAttribute("signalType");
+                                signalType = configXmlReader.GetAttribute("signalType");
                                 defaultName = configXmlReader.GetAttribute("default");
                                 userCustomized = configXmlReader.GetAttribute("userCustomized");
 
-                                SignalProperties sp = new SignalProperties(caption, typeString, gun, fileName, defaultName, userCustomized);
+                                SignalProperties sp = new SignalProperties(caption, typeString, gun, signalType, defaultName, userCustomized);
 
                                 _systemSignals.Add(sp);
 
