@@ -146,7 +146,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 {
                     // A float is compared with zero, so any non-zero value sets the output,
                     // including fractions and negative numbers. Example: 0.5 sets it, 0 resets it.
-                    if (newValue == (int)0)
+                    if (newValue == 0)
                     {
                         _digital.Reset();
                     }
@@ -347,7 +347,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             {
                 if (_digital != null)
                 {
-                    if (newValue == (int)0)
+                    if (newValue == 0)
                     {
                         _digital.Reset();
                     }
