@@ -824,10 +824,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         {
             try
             {
-                DRAVEVIO.Robotics.Controllers.RapidDomain.ExecutionStatusChangedEventArgs args =
-                    (DRAVEVIO.Robotics.Controllers.RapidDomain.ExecutionStatusChangedEventArgs)e;
-
-                if (args.NewStatus == DRAVEVIO.Robotics.Controllers.RapidDomain.ExecutionStatus.Running)
+                if (e.NewStatus == DRAVEVIO.Robotics.Controllers.RapidDomain.ExecutionStatus.Running)
                 {
                     _isExecuting = true;
                 }
