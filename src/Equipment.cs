@@ -193,16 +193,16 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             try
             {
                 //Get spot equipment...
-                using (RapidData exampleInstance = SpotSystem.Controller.Rapid.GetRapidData(new string[] { "SpotEquipmentInstance" }))
+                using (RapidData equipInstance = SpotSystem.Controller.Rapid.GetRapidData(new string[] { "SpotEquipmentInstance" }))
                 using (RapidData gunEquipInstance = SpotSystem.Controller.Rapid.GetRapidData(new string[] { "SpotGunEquipInstance" }))
                 using (RapidData weldEquipInstance = SpotSystem.Controller.Rapid.GetRapidData(new string[] { "SpotWeldEquipInstance" }))
                 using (RapidData media_equip_instance = SpotSystem.Controller.Rapid.GetRapidData(new string[] { "SpotMediaEquipInstance" }))
-                using (Domain igdo = SpotSystem.Controller.Configuration.GetDomain("PROC"))
-                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Type exampleType = igdo.GetType(exampleInstance.Value.ToString().Replace("\"", "")))
-                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Type gunEquipType = igdo.GetType(gunEquipInstance.Value.ToString().Replace("\"", "")))
-                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Type weldEquipType = igdo.GetType(weldEquipInstance.Value.ToString().Replace("\"", "")))
-                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Type media_equip_type = igdo.GetType(media_equip_instance.Value.ToString().Replace("\"", "")))
-                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Instance spotEquipmentInstance = exampleType.GetInstance("spotequipment" + _gunNumber))
+                using (Domain procDomain = SpotSystem.Controller.Configuration.GetDomain("PROC"))
+                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Type equipType = procDomain.GetType(equipInstance.Value.ToString().Replace("\"", "")))
+                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Type gunEquipType = procDomain.GetType(gunEquipInstance.Value.ToString().Replace("\"", "")))
+                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Type weldEquipType = procDomain.GetType(weldEquipInstance.Value.ToString().Replace("\"", "")))
+                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Type media_equip_type = procDomain.GetType(media_equip_instance.Value.ToString().Replace("\"", "")))
+                using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Instance spotEquipmentInstance = equipType.GetInstance("spotequipment" + _gunNumber))
                 {
                     // Each section is a gun, media or weld setup. It adds its signals under its
                     // own resource caption, and that caption decides how the signals are grouped
@@ -225,11 +225,11 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     }
 
                     using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Attribute airAttribute = spotEquipmentInstance.GetAttribute("use_media_equip_setup"))
-                    using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Instance media_equip_instance1 = media_equip_type.GetInstance(airAttribute.GetValue()))
+                    using (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Instance mediaInstance = media_equip_type.GetInstance(airAttribute.GetValue()))
                     {
-                        if (media_equip_instance1 != null)
+                        if (mediaInstance != null)
                         {
-                            foreach (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Attribute att in media_equip_instance1.GetAttributes())
+                            foreach (DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Attribute att in mediaInstance.GetAttributes())
                             {
                                 CheckAttributeAddSignal(att, _resourceManager.GetString("SPOTEQ_TXT_WATERANDAIR"));
                                 att.Dispose();
