@@ -278,7 +278,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             string mCaption = String.Empty;
             string signalType = String.Empty;
             string signalName = String.Empty;
-            string title = string.Empty;
+            string physicalName = string.Empty;
             string attValue = attr.GetValue();
             string attName = attr.GetName();
             SignalType st = GetTypeOfSignalByName(attr.GetName());
@@ -316,12 +316,12 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                    st == SignalType.GroupInput ||
                    st == SignalType.GroupOutput)
                 {
-                    SpotGroupSignal sSignal = new SpotGroupSignal(caption, signalType, signalName, title, _gunNumber, _ioSystem);
+                    SpotGroupSignal sSignal = new SpotGroupSignal(caption, signalType, signalName, physicalName, _gunNumber, _ioSystem);
                     _groupSignals.Add(sSignal);
                 }
                 else if (st != SignalType.Invalid)
                 {
-                    GunSignal sSignal = new GunSignal(caption, signalType, signalName, title, _gunNumber, _ioSystem);
+                    GunSignal sSignal = new GunSignal(caption, signalType, signalName, physicalName, _gunNumber, _ioSystem);
                     _gunSignals.Add(sSignal);
                 }
 
