@@ -275,7 +275,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         /// </summary>
         private void CheckAttributeAddSignal(DRAVEVIO.Robotics.Controllers.ConfigurationDomain.Attribute attr, String caption)
         {
-            string mCaption = String.Empty;
             string signalType = String.Empty;
             string signalName = String.Empty;
             string physicalName = string.Empty;
