@@ -335,7 +335,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 return null;
             for (int i = 0; i < tempArray.GetLength(0); i++)
                 tempArray[i] = tempArray[i].Trim(new char[] { '"', ' ' });
-            return (string[])tempArray;
+            return tempArray;
         }
 
         /// <summary>
