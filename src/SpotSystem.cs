@@ -342,10 +342,10 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 for (int i = 0; i < _spotTasks.Count; i++)
                 {
                     SpotTask tempSpotTask = _spotTasks[i] as SpotTask;
-                    List<Gun> gunNumbersRename = tempSpotTask.AvailableGuns;
+                    List<Gun> availableGuns = tempSpotTask.AvailableGuns;
 
                     // add guns to guns list
-                    foreach (Gun gun in gunNumbersRename)
+                    foreach (Gun gun in availableGuns)
                     {
                         bool isEquipmentAlreadyExist = false;
                         //see if this gun is already in the list
