@@ -89,8 +89,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             CreatSpotTasks();
             // Uses the first spot task found. If no task qualifies, the index throws and
             // construction fails.
-            string mechUnit = ((SpotTask)_spotTasks[0]).TaskName;
-            _globalState = new GlobalState(mechUnit);
+            string taskName = ((SpotTask)_spotTasks[0]).TaskName;
+            _globalState = new GlobalState(taskName);
             // Equipments are built from the guns of all spot tasks, so this must run after
             // CreatSpotTasks.
             CreateEquipments(resourceManager);
