@@ -150,9 +150,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 // Only the first match is used. An empty result makes the index throw, which the
                 // handlers below turn into null, and a first symbol that is not RapidData also
                 // gives null.
-                RapidData fiRapidData = symbols[0] as RapidData;
-
-                return fiRapidData;
+                return symbols[0] as RapidData;
             }
             catch (GeneralException)
             {
