@@ -16,7 +16,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		/// Top offset of the first state; it is recomputed on every paint from the current height
 		/// and the number of states.
 		/// </summary>
-		private int _startIndex;
+		private int _startOffset;
 		private int _increment;
 		private ArrayList _states = new ArrayList();
 		/// <summary>
@@ -145,7 +145,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
 			try
 			{
-				int y = _startIndex;
+				int y = _startOffset;
 
 				for (int i = 0; i < _states.Count; ++i)
 				{
@@ -177,7 +177,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		private void DrawLabels(PaintEventArgs e)
 		{
 			int x = StateSize.Width + 10;
-			int y = _startIndex;
+			int y = _startOffset;
 
 			SolidBrush brush = new SolidBrush(ForeColor);
 
@@ -198,8 +198,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			// 100 with 3 states gives (100 - 48) / 4 = 13, so circles sit at y = 13, 42, 71. With
 			// no states the divisor is 1, and a control shorter than the circles gives a negative
 			// gap.
-			_startIndex = (Height - _states.Count * StateSize.Height) / (_states.Count + 1);
-			_increment = _startIndex + StateSize.Height;
+			_startOffset = (Height - _states.Count * StateSize.Height) / (_states.Count + 1);
+			_increment = _startOffset + StateSize.Height;
 
 			DrawArrow(e);
 			DrawStates(e);
