@@ -121,19 +121,19 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 				return;
 			}
 
-			Pen foreColorPen = new Pen(Color.Black);
+			Pen arrowPen = new Pen(Color.Black);
 
 			try
 			{
-				e.Graphics.DrawLine(foreColorPen, x, 0, x, Height);
-				e.Graphics.DrawLine(foreColorPen, x - 3, Height - 7, x, Height);
-				e.Graphics.DrawLine(foreColorPen, x + 3, Height - 7, x, Height);
+				e.Graphics.DrawLine(arrowPen, x, 0, x, Height);
+				e.Graphics.DrawLine(arrowPen, x - 3, Height - 7, x, Height);
+				e.Graphics.DrawLine(arrowPen, x + 3, Height - 7, x, Height);
 			}
 			finally
 			{
-				if (foreColorPen != null)
+				if (arrowPen != null)
 				{
-					foreColorPen.Dispose();
+					arrowPen.Dispose();
 				}
 			}
 		}
