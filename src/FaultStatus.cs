@@ -386,7 +386,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                         // again on each pass.
                         for (int i = 0; i < _groupBox.Controls.Count; i++)
                         {
-                            if (_groupBox.Controls[i] != null && _groupBox.Controls[i] != null)
+                            if (_groupBox.Controls[i] != null)
                             {
                                 _groupBox.Controls[i].Dispose();
                             }
