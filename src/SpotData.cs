@@ -516,8 +516,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             // bracket depth 0 then split it into "[1,2]" and "[3,4]". An input of "[]" gives a
             // single empty entry. Quoted text is passed over, so "a,b" stays one entry.
             rapidArray = rapidArray.Substring(1, rapidArray.Length - 2);
-            int n = 0;
-            int item = 0;
+            int depth = 0;
+            int itemStart = 0;
             bool quoted = false;
             for (int i = 0; i < rapidArray.Length; i++)
             {
@@ -530,19 +530,19 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     case '\\':
                         continue;
                     case ']':
-                        n--;
+                        depth--;
                         break;
                     case '[':
                         // This remembers where a top-level bracketed element starts, so its inner
                         // commas do not split it.
-                        if (n == 0) item = i;
-                        n++;
+                        if (depth == 0) itemStart = i;
+                        depth++;
                         break;
                     case ',':
-                        if (n == 0)
+                        if (depth == 0)
                         {
-                            string s = rapidArray.Substring(item, i - item);
-                            item = i + 1;
+                            string s = rapidArray.Substring(itemStart, i - itemStart);
+                            itemStart = i + 1;
                             arrItems.Add(s.Trim());
                             s = null;
                         }
@@ -552,7 +552,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
             // The text after the last top-level comma is the final element, so n elements always
             // give n entries.
-            arrItems.Add(rapidArray.Substring(item).Trim());
+            arrItems.Add(rapidArray.Substring(itemStart).Trim());
 
             return (string[])arrItems.ToArray(typeof(string));
         }
