@@ -396,31 +396,31 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     {
                         if (rapidData.IsArray)
                         {
-                            DRAVEVIO.Robotics.Controllers.RapidDomain.IRapidData array = rapidData.Value;
-                            string[] items = SpotData.MakeItems(array.ToString());
+                            DRAVEVIO.Robotics.Controllers.RapidDomain.IRapidData value = rapidData.Value;
+                            string[] items = SpotData.MakeItems(value.ToString());
                             // Only the number of parsed elements is used. Each shown value is read
                             // again with ReadItem, whose index is 1-based.
                             for (int index = 0; index < items.GetLength(0); index++)
                             {
                                 TpsListViewItem item = new TpsListViewItem();
                                 item.Text = symbolPath[2] + "{" + (index + 1) + "}";
-                                array = rapidData.ReadItem(new int[] { index + 1 });
-                                item.SubItems.Add(array.ToString());
+                                value = rapidData.ReadItem(new int[] { index + 1 });
+                                item.SubItems.Add(value.ToString());
                                 item.SubItems.Add(symbolPath[1]);
                                 // The tag keeps the read value alive; it is disposed when the list
                                 // is refilled or the control is disposed.
-                                item.Tag = array;
+                                item.Tag = value;
                                 this._lvData.Items.Add(item);
                             }
                         }
                         else
                         {
-                            DRAVEVIO.Robotics.Controllers.RapidDomain.IRapidData item = rapidData.Value;
+                            DRAVEVIO.Robotics.Controllers.RapidDomain.IRapidData value = rapidData.Value;
                             TpsListViewItem lvi = new TpsListViewItem();
                             lvi.Text = symbolPath[2];
-                            lvi.SubItems.Add(item.ToString());
+                            lvi.SubItems.Add(value.ToString());
                             lvi.SubItems.Add(symbolPath[1]);
-                            lvi.Tag = item;
+                            lvi.Tag = value;
                             this._lvData.Items.Add(lvi);
                         }
 
