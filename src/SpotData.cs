@@ -583,8 +583,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         {
             try
             {
-                TpsListView temp = (TpsListView)sender;
-                TpsListViewItem curitem = temp.SelectedItem;
+                TpsListView listView = (TpsListView)sender;
+                TpsListViewItem curitem = listView.SelectedItem;
 
                 // The list view reports only activation, which runs both this handler and
                 // _lvData_ItemActivate. A second activation on an item with the same text is
