@@ -368,8 +368,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
             try
             {
-                DRAVEVIO.Robotics.Controllers.RapidDomain.SymbolSearchMethod method = DRAVEVIO.Robotics.Controllers.RapidDomain.SymbolSearchMethod.Block;
-                RapidSymbol[] allDatas = SymbolSearch.FindDataTypes(selectedTask, rapidDataType, method);
+                RapidSymbol[] allDatas = SymbolSearch.FindDataTypes(selectedTask, rapidDataType, DRAVEVIO.Robotics.Controllers.RapidDomain.SymbolSearchMethod.Block);
                 for (int i = 0; i < allDatas.Length; i++)
                 {
                     // Scope has to be read before the symbol is disposed on the next lines. Index
@@ -467,14 +466,12 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
                 GTPUMessageBox.Show(this.Parent,
                     null,
-                    this._resourceManager.GetString("SPOT_MSGBOX_TXT_RAPIDDATAEERROR") + s,
+                    this._resourceManager.GetString("SPOT_MSGBOX_TXT_RAPIDDATAEERROR") + ex.Message,
                     this._resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
                     MessageBoxIcon.Error,
                     MessageBoxButtons.OK);
-                s = null;
             }
             finally
             {
