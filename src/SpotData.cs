@@ -636,7 +636,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                             {
                                 if (this._lvData.Columns[i] != null)
                                 {
-                                    ((System.IDisposable)this._lvData.Columns[i]).Dispose();
+                                    this._lvData.Columns[i].Dispose();
                                 }
                             }
                         }
