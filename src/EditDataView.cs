@@ -1240,7 +1240,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                                 // The columns are disposed here, which is why only the column
                                 // references are cleared below.
                                 if (_lvData.Columns[i] != null && _lvData.Columns[i] != null)
-                                    ((IDisposable)_lvData.Columns[i]).Dispose();
+                                    _lvData.Columns[i].Dispose();
                             }
                             _lvData.Dispose();
                             _lvData = null;
