@@ -724,10 +724,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 // Row 0 is the whole record, so list row N maps to record field N-1; for example
                 // the third row (Index 2) replaces values[1].
                 int fieldIndex = selectedListViewItem.Index - 1;
-                string rapidData = CurrentRapidData;
                 // The record is split at its top-level commas; a comma inside a string value
                 // stays part of that field.
-                string[] values = SpotData.MakeItems(rapidData);
+                string[] values = SpotData.MakeItems(CurrentRapidData);
                 values.SetValue(selectedListViewItem.SubItems[1].Text, fieldIndex);
                 StringBuilder sb = new StringBuilder();
                 bool first = true;
