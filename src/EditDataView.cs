@@ -1057,8 +1057,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     // The module file goes to HOME/Spot/<name>.sys when that file already exists,
                     // and to HOME/<name>.sys otherwise. The file name is the module name in lower
                     // case.
-                    bool spotFolderExists = SpotSystem.Controller.FileSystem.Exists(SpotSystem.Controller.FileSystem.GetEnvironmentVariableValue("HOME") + "/Spot/" + _moduleName.ToLower() + ".sys");
-                    if (spotFolderExists)
+                    bool spotFileExists = SpotSystem.Controller.FileSystem.Exists(SpotSystem.Controller.FileSystem.GetEnvironmentVariableValue("HOME") + "/Spot/" + _moduleName.ToLower() + ".sys");
+                    if (spotFileExists)
                     {
                         filepath = SpotSystem.Controller.FileSystem.GetEnvironmentVariableValue("HOME") + "/Spot/" + _moduleName.ToLower() + ".sys";
                     }
