@@ -791,7 +791,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     ListViewItem listItemToAdd = new ListViewItem();
                     listItemToAdd.Enabled = _writeAccess;
                     listItemToAdd.Text = recordDataName[i].ToString() + " :=";
-                    listItemToAdd.SubItems.Add(values[i].ToString());
+                    listItemToAdd.SubItems.Add(values[i]);
 
                     // Units are looked up by record type. Any type other than gundata, simdata or
                     // spotdata falls back to the forcedata units.
