@@ -509,19 +509,15 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		//##ModelId=3A005A5C0294
 		private void on_ExecutionStatusChanged(object sender, EventArgs e)
 		{
-			EventHandler d = new EventHandler(UpdateModeAppearance);
-
 			// Controller events may arrive on another thread. Invoke marshals the work to the UI
 			// thread and blocks until it is done.
-			base.Invoke(d, new object[] { sender, e});
+			base.Invoke(new EventHandler(UpdateModeAppearance), new object[] { sender, e});
 		}
 
 		//##ModelId=3A005A5C02C8
 		private void on_OperatingModeChanged(object sender, EventArgs e)
 		{
-			EventHandler d = new EventHandler(UpdateModeAppearance);
-
-			base.Invoke(d, new object[] { sender, e});
+			base.Invoke(new EventHandler(UpdateModeAppearance), new object[] { sender, e});
 		}
 
 		//##ModelId=3A005A5C02FB
@@ -561,9 +557,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		//##ModelId=3A005A5C0400
 		private void on_SimulatedChanged(object sender, EventArgs e)
 		{
-			EventHandler d = new EventHandler(_invoke_SimulatedChanged);
-
-			base.Invoke(d, new object[] { sender, e});
+			base.Invoke(new EventHandler(_invoke_SimulatedChanged), new object[] { sender, e});
 
 		}
 		//##ModelId=3A005A5C045A
