@@ -634,10 +634,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                         {
                             if (this._lvData.Columns[i] != null)
                             {
-                                if (this._lvData.Columns[i] != null)
-                                {
-                                    this._lvData.Columns[i].Dispose();
-                                }
+                                this._lvData.Columns[i].Dispose();
                             }
                         }
                         this._lvData.Dispose();
