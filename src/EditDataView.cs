@@ -1238,7 +1238,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                             {
                                 // The columns are disposed here, which is why only the column
                                 // references are cleared below.
-                                if (_lvData.Columns[i] != null && _lvData.Columns[i] != null)
+                                if (_lvData.Columns[i] != null)
                                     _lvData.Columns[i].Dispose();
                             }
                             _lvData.Dispose();
