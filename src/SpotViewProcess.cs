@@ -296,7 +296,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         /// </summary>
         private void SetCmdBarItemClickHandler(EventHandler handler, int index)
         {
-            MenuItem item = (MenuItem)((Menu)Menu).MenuItems[index];
+            MenuItem item = Menu.MenuItems[index];
             if (_curCmdBarItemHandlers[index] != null)
             {
                 item.Click -= _curCmdBarItemHandlers[index];
@@ -318,16 +318,16 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             // here depends on that order.
             try
             {
-                ((Menu)Menu).MenuItems[0].Enabled = AutoAppearance;
-                ((Menu)Menu).MenuItems[1].Enabled = AutoAppearance;
+                Menu.MenuItems[0].Enabled = AutoAppearance;
+                Menu.MenuItems[1].Enabled = AutoAppearance;
 
                 // e.Value means the clicked row is digital. Items 0 and 1 then write 0 or 1 to the
                 // selected output.
                 if (e.Value)
                 {
                     // Selected item is digital
-                    ((Menu)Menu).MenuItems[0].Text = "0";
-                    ((Menu)Menu).MenuItems[1].Text = "1";
+                    Menu.MenuItems[0].Text = "0";
+                    Menu.MenuItems[1].Text = "1";
                     SetCmdBarItemClickHandler(new EventHandler(_onSetDigitalValueClick), 0);
                     SetCmdBarItemClickHandler(new EventHandler(_onSetDigitalValueClick), 1);
                     // Only one panel keeps a selection, so the command bar acts on the output list
@@ -340,20 +340,20 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     if (e.SignalType == DRAVEVIO.Robotics.Controllers.IOSystemDomain.SignalType.GroupInput)
                     {
                         // Selected item is a group signal
-                        ((Menu)Menu).MenuItems[0].Text = string.Empty;
-                        ((Menu)Menu).MenuItems[0].Enabled = false;
-                        ((Menu)Menu).MenuItems[1].Text = string.Empty;
-                        ((Menu)Menu).MenuItems[1].Enabled = false;
+                        Menu.MenuItems[0].Text = string.Empty;
+                        Menu.MenuItems[0].Enabled = false;
+                        Menu.MenuItems[1].Text = string.Empty;
+                        Menu.MenuItems[1].Enabled = false;
 
                     }
                     else
                     {
                         // Selected item is any other signal type
-                        ((Menu)Menu).MenuItems[0].Text = "123...";
-                        ((Menu)Menu).MenuItems[1].Text = string.Empty;
+                        Menu.MenuItems[0].Text = "123...";
+                        Menu.MenuItems[1].Text = string.Empty;
 
-                        ((Menu)Menu).MenuItems[0].Enabled = AutoAppearance;
-                        ((Menu)Menu).MenuItems[1].Enabled = AutoAppearance;
+                        Menu.MenuItems[0].Enabled = AutoAppearance;
+                        Menu.MenuItems[1].Enabled = AutoAppearance;
                         
                     }
                     // For non-digital rows, item 0 opens the numpad and item 1 gets no handler.
@@ -435,8 +435,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 _autoAppearance = (!_spotSystem.GlobalState.OperatingMode.Equals(CtrlOperatingMode.Auto) &&
                                    !_spotSystem.GlobalState.IsExecuting && SpotSystem.WriteIOGrant);
 
-                ((Menu)Menu).MenuItems[0].Enabled = AutoAppearance;
-                ((Menu)Menu).MenuItems[1].Enabled = AutoAppearance;
+                Menu.MenuItems[0].Enabled = AutoAppearance;
+                Menu.MenuItems[1].Enabled = AutoAppearance;
 
                 // The numpad is hidden when writes are no longer allowed, even if it is open at
                 // that moment, and shown again only while it is open (ShowDataNumpad locks the gun
@@ -482,7 +482,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 _miGun.Enabled = false;
                 _miView.Enabled = false;
                 CancelItem.Enabled = false;
-                ((Menu)Menu).MenuItems[0].Enabled = false;
+                Menu.MenuItems[0].Enabled = false;
                 _spotOutputSignals.EnableListView = false;
                 _spotGroupSignals.EnableListView = false;
 
@@ -541,7 +541,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 _miGun.Enabled = true;
                 _miView.Enabled = true;
                 CancelItem.Enabled = true;
-                ((Menu)Menu).MenuItems[0].Enabled = true;
+                Menu.MenuItems[0].Enabled = true;
                 _spotOutputSignals.EnableListView = true;
                 _spotGroupSignals.EnableListView = true;
 
@@ -650,11 +650,11 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             // writes 1.
             try
             {
-                if (sender.Equals(((Menu)Menu).MenuItems[0]))
+                if (sender.Equals(Menu.MenuItems[0]))
                 {
                     _spotOutputSignals.SetSelectedItem(0);
                 }
-                else if (sender.Equals(((Menu)Menu).MenuItems[1]))
+                else if (sender.Equals(Menu.MenuItems[1]))
                 {
                     _spotOutputSignals.SetSelectedItem(1);
                 }
@@ -706,8 +706,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 // Clicking the view that is already selected does nothing.
                 if (oldView != SelectedView)
                 {
-                    ((Menu)Menu).MenuItems[0].Text = string.Empty;
-                    ((Menu)Menu).MenuItems[1].Text = string.Empty;
+                    Menu.MenuItems[0].Text = string.Empty;
+                    Menu.MenuItems[1].Text = string.Empty;
                     Invalidate();
                     UpdateSelectedView(SelectedView);
                     UpdateAppearance();
@@ -739,8 +739,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 // Clear command bar
                 if (oldEq != _selectedEqIndex)
                 {
-                    ((Menu)Menu).MenuItems[0].Text = string.Empty;
-                    ((Menu)Menu).MenuItems[1].Text = string.Empty;
+                    Menu.MenuItems[0].Text = string.Empty;
+                    Menu.MenuItems[1].Text = string.Empty;
                     Invalidate();
 
                     // Order matters: unsubscribe the old equipment, swap _curEquipment, then
