@@ -147,21 +147,21 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 
                 for (int i = 0; i <= _picBoxArray.Count-1; i++)
                 {
-                    int temp1 = 0;
+                    int rowStart = 0;
                     // Icons from index 6 onward go on the second row: y is set to 71 and the
                     // column restarts at 0. _ySpacing is left at 71 after the loop, so any later
                     // call places the first row at 71 as well.
                     if (i >= 6)
                     {
                         _ySpacing = 71;
-                        temp1 = 6;
+                        rowStart = 6;
                     }
                     PictureBox p = (PictureBox)_picBoxArray[i];
                     TpsLabel l = (TpsLabel)_lblArray[i];
 
                     // The x position is the side margin plus half a gap, then one gap plus one
                     // icon width per column.
-                    p.Location = new Point(side_space + (_xSpacing/2) + (i - temp1)*(_xSpacing + p.Size.Width), _ySpacing);
+                    p.Location = new Point(side_space + (_xSpacing/2) + (i - rowStart)*(_xSpacing + p.Size.Width), _ySpacing);
                     // Centres the label under its icon, one pixel below it.
                     l.Location = new Point(p.Location.X + p.Size.Width/2 - l.Size.Width/2, p.Location.Y + p.Size.Height+1);
                 }
