@@ -59,9 +59,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		public SimulationSettings(SpotSystem spotSystem, TpsResourceManager resourceManager, string selectedTask)
 		{
 			InitializeComponent();
-			var returnMIRsw = new MenuItem("Return") {Enabled = true, DockToRight = true};
-			returnMIRsw.Click += returnMI_Click;
-			MainMenu.MenuItems.Add(returnMIRsw);
+			var returnMI = new MenuItem("Return") {Enabled = true, DockToRight = true};
+			returnMI.Click += returnMI_Click;
+			MainMenu.MenuItems.Add(returnMI);
 			_system = spotSystem;
 			_resourceManager = resourceManager;
 			_selectedTask = selectedTask;
