@@ -431,7 +431,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     if (startResult.Equals(StartResult.NotStartedAtRoutine) || 
                         startResult.Equals(StartResult.NotStartedAtBreakpoint))
                     {
-                        Control msg1 = null;
+                        Control msg = null;
 
                         string[] buttons=null;
                         
@@ -452,8 +452,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                                _resourceManager.GetString("VIEWRCO_TXT_REGAINMSGTITLE"),
                                _resourceManager.GetImage("tpu-information32.gif"),
                                buttons,
-                               out msg1, false, null);
-                        msg1.BringToFront();
+                               out msg, false, null);
+                        msg.BringToFront();
                     }
 
                     //show error if regain-from-routine fails
