@@ -244,7 +244,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     //exit without star the service routine
                     return false;
                 }
-                else if (!((ControllerState)controller.State).Equals(ControllerState.MotorsOn))
+                else if (!controller.State.Equals(ControllerState.MotorsOn))
                 {
                     // state is not MotorsOn
                     GTPUMessageBox.Show(Parent, null,  
