@@ -97,9 +97,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 		{
 			try
 			{
-				// Operating mode 0 or a running program greys out and disables the button, so
+				// Auto mode or a running program greys out and disables the button, so
 				// simulation data cannot be opened then.
-				if (0 == (int)_spotSystem.GlobalState.OperatingMode
+				if (CtrlOperatingMode.Auto == _spotSystem.GlobalState.OperatingMode
 					|| true == _spotSystem.GlobalState.IsExecuting)
 				{
 					_btnSimulation.UpImage = _resourceManager.GetImage(
