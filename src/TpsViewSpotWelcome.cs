@@ -85,7 +85,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
         private void ShowErrorMessageBox(string message)
         {
             GTPUMessageBox.Show(Parent,
-                (MessageBoxEventHandler) null,
+                null,
                 String.Format(CultureInfo.InvariantCulture.NumberFormat,
                     _resourceManager.GetString("SPOT_MSGBOX_COMMON_UNEXPECTED"), message),
                 _resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
@@ -126,7 +126,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 string activeView = _activeView.ToString();
                 _activeView = ActiveView.None;
                 GTPUMessageBox.Show(Parent.Parent,
-                    (MessageBoxEventHandler)null,
+                    null,
                     String.Format(CultureInfo.InvariantCulture.NumberFormat, 
                     _resourceManager.GetString("SPOT_MSGBOX_TXT_ERROPENVIEW"),
                     activeView, exc.Message),
@@ -321,7 +321,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             catch (System.Xml.XmlException exc)
             {
                 GTPUMessageBox.Show(this,
-                    (MessageBoxEventHandler)null,
+                    null,
                     String.Format(CultureInfo.InvariantCulture.NumberFormat, 
                         _resourceManager.GetString("SPOTEXE_TXT_ERR_CONFIGERR"), exc.ToString()),
                     _resourceManager.GetString("SPOT_MSGBOX_CAPTION_STARTUPNOK"),
@@ -330,7 +330,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             catch (Exception exc)
             {
                 GTPUMessageBox.Show(this,
-                    (MessageBoxEventHandler)null,
+                    null,
                     String.Format(CultureInfo.InvariantCulture.NumberFormat, 
                         _resourceManager.GetString("SPOT_MSGBOX_TXT_STARTUPNOK"), exc.ToString()),
                     _resourceManager.GetString("SPOT_MSGBOX_CAPTION_STARTUPNOK"),
@@ -339,7 +339,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             catch
             {
                 GTPUMessageBox.Show(this,
-                    (MessageBoxEventHandler)null,
+                    null,
                     String.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_STARTUPNOK"), string.Empty),
                     _resourceManager.GetString("SPOT_MSGBOX_CAPTION_STARTUPNOK"),
                     MessageBoxIcon.Hand, MessageBoxButtons.OK);
@@ -362,7 +362,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 Invoke(new EventHandler((sender_, e_) =>
                     {
                         GTPUMessageBox.Show(this,
-                            (MessageBoxEventHandler)null,
+                            null,
                             _resourceManager.GetString("SPOTEXE_TXT_ERR_CONFIGERR"));
                     }));
             }
@@ -415,7 +415,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                 // Needs the resource manager, which is cleared after the spot system is disposed,
                 // so it is still there for an error from any step before.
                 GTPUMessageBox.Show(Parent.Parent,
-                    (MessageBoxEventHandler)null,
+                    null,
                     _resourceManager.GetString("SPOT_MSGBOX_TXT_CLOSINGDOWN") + exc.Message,
                     _resourceManager.GetString("SPOT_MSGBOX_CAPTION_APPLICATIONERROR"),
                     MessageBoxIcon.Hand, MessageBoxButtons.OK);
