@@ -267,7 +267,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			  catch (Exception exc)
 			  {
 					GTPUMessageBox.Show(Parent.Parent,
-						(MessageBoxEventHandler)null,
+						null,
 						String.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_OPENDATAVIEW"), exc.ToString()),
 						_resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
 						MessageBoxIcon.Hand, MessageBoxButtons.OK);
