@@ -619,9 +619,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			// and view are shown again.
 			_listViewGroupSignals.Items.Clear();
 
-            ArrayList lstEquipment = SpotViewProcess.CurrentEquipment.GroupSignals;
-
-			foreach (SpotGroupSignal s in lstEquipment)
+			foreach (SpotGroupSignal s in SpotViewProcess.CurrentEquipment.GroupSignals)
 			{
                 if (s.SignalType == "group"
                     && s.Caption == selectedView
