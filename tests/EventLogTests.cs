@@ -7,7 +7,7 @@ using Xunit;
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
     /// <summary>J9: the process event log opened from the status screen's fault panel, and its message view.</summary>
-    public class J9EventLogTests
+    public class EventLogTests
     {
         /// <summary>Presses the button on the status screen's process event log panel.</summary>
         private static SpotViewWeldFault OpenLog(TpsViewSpotWelcome view)

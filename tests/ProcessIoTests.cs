@@ -8,7 +8,7 @@ using Xunit;
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
     /// <summary>J5: the process I/O screen opened from the status screen's equipment button.</summary>
-    public class J5ProcessIoTests
+    public class ProcessIoTests
     {
         /// <summary>Presses the equipment button and picks gun1 and its first view (the choice is kept across screens).</summary>
         private static SpotViewProcess OpenProcess(TpsViewSpotWelcome view)

@@ -7,7 +7,7 @@ using Xunit;
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
     /// <summary>J6 and J7: program data opened from the status screen's Data menu, and its record editor.</summary>
-    public class J6DataTests
+    public class ProgramDataTests
     {
         /// <summary>Presses Data on the status screen and picks SpotData in the Data Types menu.</summary>
         private static SpotViewData OpenData(TpsViewSpotWelcome view)
