@@ -39,7 +39,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
-        public void J9LogListsProcessMessages600To749NewestFirst()
+        public void LogListsProcessMessages600To749NewestFirst()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j9-log.txt");
             try

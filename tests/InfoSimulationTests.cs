@@ -22,7 +22,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
-        public void J10InfoListsSystemXmlAndControllerValues()
+        public void InfoListsSystemXmlAndControllerValues()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
             try
@@ -82,7 +82,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
-        public void J11ChosenModeIsWrittenAndReportedSimulated()
+        public void ChosenModeIsWrittenAndReportedSimulated()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
             try
@@ -103,7 +103,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
-        public void J11HeaderShowsTimeBesideTheSimulationText()
+        public void HeaderShowsTimeBesideTheSimulationText()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
             try
@@ -121,7 +121,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
-        public void J11ModeTappedWithoutSimdataShowsTheError()
+        public void ModeTappedWithoutSimdataShowsTheError()
         {
             SpotSystem system = TestSupport.NewSystem("j11-nosimdata.txt");
             SimulationSettings settings = new SimulationSettings(system, TestSupport.Texts, "T_ROB2");
@@ -138,7 +138,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
-        public void J11SettingsWithoutSimdataClose()
+        public void SettingsWithoutSimdataClose()
         {
             SpotSystem system = TestSupport.NewSystem("j11-nosimdata.txt");
             try

@@ -70,7 +70,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
-        public void J5SettingAnOutputWritesTheSignal()
+        public void SettingAnOutputWritesTheSignal()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j5-io.txt");
             try

@@ -82,7 +82,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
-        public void J6ListShowsEachInstanceAndArrayElementOfTheTask()
+        public void ListShowsEachInstanceAndArrayElementOfTheTask()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
             try
@@ -124,7 +124,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Fact]
-        public void J7OkWritesTheEditedArrayElementOnly()
+        public void OkWritesTheEditedArrayElementOnly()
         {
             TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
             try
