@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
-    /// <summary>J9: the process event log opened from the status screen's fault panel, and its message view.</summary>
+    /// <summary>The process event log opened from the status screen's fault panel, and its message view.</summary>
     public class EventLogTests
     {
         /// <summary>Presses the button on the status screen's process event log panel.</summary>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
-    /// <summary>J10 (system info from the Info menu) and J11 (simulation settings from the weld progress panel).</summary>
+    /// <summary>System info from the Info menu, and simulation settings from the weld progress panel.</summary>
     public class InfoSimulationTests
     {
         private static SpotViewStatus Status(TpsViewSpotWelcome view)

@@ -9,7 +9,7 @@ using Control = System.Windows.Forms.Control;
 
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
-    /// <summary>J8: manual actions start service routines after their checks.</summary>
+    /// <summary>Manual actions start service routines after their checks.</summary>
     public class ManualActionTests
     {
         /// <summary>Presses the status screen's manual-actions button and gives back the screen it opens.</summary>

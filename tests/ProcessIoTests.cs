@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
-    /// <summary>J5: the process I/O screen opened from the status screen's equipment button.</summary>
+    /// <summary>The process I/O screen opened from the status screen's equipment button.</summary>
     public class ProcessIoTests
     {
         /// <summary>Presses the equipment button and picks gun1 and its first view (the choice is kept across screens).</summary>

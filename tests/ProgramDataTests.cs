@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
-    /// <summary>J6 and J7: program data opened from the status screen's Data menu, and its record editor.</summary>
+    /// <summary>Program data opened from the status screen's Data menu, and its record editor.</summary>
     public class ProgramDataTests
     {
         /// <summary>Presses Data on the status screen and picks SpotData in the Data Types menu.</summary>

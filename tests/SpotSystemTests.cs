@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
-    /// <summary>J1's model: the spot system built from the controller.</summary>
+    /// <summary>The model: the spot system built from the controller.</summary>
     public class SpotSystemTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 {
-    /// <summary>J1-J4 and J12: start, the status screen, its live updates, task switch, activation.</summary>
+    /// <summary>Start, the status screen, its live updates, task switch, activation.</summary>
     public class StatusTests
     {
         private static SpotViewStatus Status(TpsViewSpotWelcome view)
