@@ -41,7 +41,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void LogListsProcessMessages600To749NewestFirst()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j9-log.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("eventlog.txt");
             try
             {
                 SpotViewWeldFault log = OpenLog(view);
@@ -58,7 +58,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void MessageWrittenWhileOpenIsAddedUnlessOfAnotherCategory()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j9-log.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("eventlog.txt");
             try
             {
                 SpotViewWeldFault log = OpenLog(view);
@@ -78,7 +78,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void FullListDropsItsOldestForANewMessage()
         {
-            TestSupport.LoadController("j9-log.txt");
+            TestSupport.LoadController("eventlog.txt");
             for (int i = 0; i < 17; i++)
             {
                 VirtualController.Apply("event Process 601 Error now next Weld current low | <Message/>");
@@ -103,7 +103,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void ActivatingARowShowsTheMessageSections()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j9-log.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("eventlog.txt");
             try
             {
                 SpotViewWeldFault log = OpenLog(view);

@@ -24,7 +24,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void InfoListsSystemXmlAndControllerValues()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("info.txt");
             try
             {
                 System.Windows.Forms.ListView list = TestSupport.Field<System.Windows.Forms.ListView>(OpenInfo(view), "_lsvInfo");
@@ -34,7 +34,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
                 Assert.Equal(new[]
                 {
                     t("SPOT_TXT_SYSTEMNAME") + "=TestCell",
-                    t("SPOT_TXT_PATH") + "=" + Path.Combine(TestSupport.Here, "Data", "j10-SYSTEM"),
+                    t("SPOT_TXT_PATH") + "=" + Path.Combine(TestSupport.Here, "Data", "SYSTEM"),
                     t("SPOT_TXT_RWVERSION") + "=6.8.2",
                     t("SPOT_TXT_SPOTVERSION") + "=3.4.5",
                     t("SPOT_TXT_SYSTEMTYPE") + "=Servo",
@@ -52,7 +52,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void InfoActivatedAgainListsEachRowOnce()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("info.txt");
             try
             {
                 SpotInfo info = OpenInfo(view);
@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void SystemXmlWithOtherRootShowsTheError()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j10-badxml.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("badxml.txt");
             try
             {
                 OpenInfo(view);
@@ -84,7 +84,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void ChosenModeIsWrittenAndReportedSimulated()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("info.txt");
             try
             {
                 object progress = TestSupport.Field<object>(Status(view), "_weldProgress");
@@ -105,7 +105,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void HeaderShowsTimeBesideTheSimulationText()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j10-info.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("info.txt");
             try
             {
                 VirtualController.Apply("set T_ROB1/SWDEFUSR/curr_simdata := [1,1,FALSE,FALSE]");
@@ -123,7 +123,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void ModeTappedWithoutSimdataShowsTheError()
         {
-            SpotSystem system = TestSupport.NewSystem("j11-nosimdata.txt");
+            SpotSystem system = TestSupport.NewSystem("nosimdata.txt");
             SimulationSettings settings = new SimulationSettings(system, TestSupport.Texts, "T_ROB2");
             try
             {
@@ -140,7 +140,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void SettingsWithoutSimdataClose()
         {
-            SpotSystem system = TestSupport.NewSystem("j11-nosimdata.txt");
+            SpotSystem system = TestSupport.NewSystem("nosimdata.txt");
             try
             {
                 SimulationSettings settings = new SimulationSettings(system, TestSupport.Texts, "T_ROB2");

@@ -59,7 +59,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void ButtonCallsItsRoutineInTheSelectedTask()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j8-servo.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("servo.txt");
             try
             {
                 SpotViewManualAction manual = OpenManualActions(view);
@@ -79,7 +79,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [InlineData("task T_ROB1 pp=", "VIEWPROD_TXT_NONEPP")]
         public void FailedCheckShowsItsMessageAndStartsNothing(string controllerLine, string message)
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j8-servo.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("servo.txt");
             try
             {
                 SpotViewManualAction manual = OpenManualActions(view);
@@ -97,7 +97,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void RoutineCallErrorIsShown()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j8-servo.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("servo.txt");
             try
             {
                 SpotViewManualAction manual = OpenManualActions(view);
@@ -114,7 +114,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void RegainRequestCallsAgainRegainingFromTheRoutine()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j8-servo.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("servo.txt");
             try
             {
                 SpotViewManualAction manual = OpenManualActions(view);
@@ -150,7 +150,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void ServoLabelStartsNoRoutineInAuto()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j8-servo.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("servo.txt");
             try
             {
                 Control panel = GunPanel(OpenManualActions(view));
@@ -168,7 +168,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void OpenedInAutoAfterManualStartsGreyed()
         {
-            SpotSystem system = TestSupport.NewSystem("j8-servo.txt");
+            SpotSystem system = TestSupport.NewSystem("servo.txt");
             try
             {
                 new SpotViewManualAction(system, TestSupport.Texts, null).Dispose();
@@ -185,9 +185,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         [Theory]
-        [InlineData("j8-pneu.txt", "PneumaticGunPanel", true)]
-        [InlineData("j8-servo.txt", "ServoGunPanel", false)]
-        [InlineData("j8-combi.txt", "ServoGunPanel", true)]
+        [InlineData("pneu.txt", "PneumaticGunPanel", true)]
+        [InlineData("servo.txt", "ServoGunPanel", false)]
+        [InlineData("combi.txt", "ServoGunPanel", true)]
         public void PanelFollowsTheSystemType(string controllerFile, string panel, bool hiLift)
         {
             TpsViewSpotWelcome view = TestSupport.OpenView(controllerFile);

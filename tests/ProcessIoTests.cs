@@ -72,7 +72,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void SettingAnOutputWritesTheSignal()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j5-io.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("processio.txt");
             try
             {
                 SpotViewProcess process = OpenProcess(view);
@@ -91,7 +91,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void GroupOutputIsListedAndSetThroughTheNumberPad()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j5-io.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("processio.txt");
             try
             {
                 SpotViewProcess process = OpenProcess(view);
@@ -117,7 +117,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void NumberPadComesBackAfterAutoOnlyWhileOpen()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j5-io.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("processio.txt");
             try
             {
                 SpotViewProcess process = OpenProcess(view);
@@ -144,7 +144,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void ViewAndGunMenusRefillTheLists()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j5-io.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("processio.txt");
             try
             {
                 SpotViewProcess process = OpenProcess(view);
@@ -168,7 +168,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void InAutoNoWriteHappens()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j5-io.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("processio.txt");
             try
             {
                 SpotViewProcess process = OpenProcess(view);

@@ -84,7 +84,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void ListShowsEachInstanceAndArrayElementOfTheTask()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 SpotViewData data = OpenData(view);
@@ -108,7 +108,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void ScreenOpenedOnOneTypeOpensTheEditorFromItsMenuItem()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 SpotViewData data = new SpotViewData(TestSupport.Field<SpotSystem>(view, "_spotSystem"), TestSupport.Texts, "T_ROB1", "spotdata");
@@ -126,7 +126,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void OkWritesTheEditedArrayElementOnly()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 SpotViewData data = OpenData(view);
@@ -149,7 +149,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void FailedWriteIsShownAndKeepsTheEditAndTheListedValue()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 GTPUMasterDialog editor = OpenRecord(OpenData(view), "s2{2}");
@@ -172,8 +172,8 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void FailedModuleSaveIsShownAndKeepsTheEditorOpen()
         {
-            // j6-data.txt maps no HOME folder, so the module file cannot be written.
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            // programdata.txt maps no HOME folder, so the module file cannot be written.
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 GTPUMasterDialog editor = OpenRecord(OpenData(view), "s1");
@@ -193,7 +193,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void ReadOnlyModuleRecordIsNotEditable()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 GTPUMasterDialog editor = OpenRecord(OpenData(view), "s9");
@@ -210,7 +210,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void NumberPadTakesItsLimitsFromTheController()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 GTPUMasterDialog editor = OpenRecord(OpenData(view), "s1");
@@ -231,7 +231,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void EditorLockedInAutoIsEditableAgainInManual()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 GTPUMasterDialog editor = OpenRecord(OpenData(view), "s1");
@@ -252,7 +252,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void EditorOpenedInAutoAfterManualOffersNoSaveAndNoBool()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 SpotViewData data = OpenData(view);
@@ -274,7 +274,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void TrueFalseServeOnlyABoolField()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 GTPUMasterDialog editor = OpenRecord(OpenData(view), "s1");
@@ -296,7 +296,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         [Fact]
         public void UndoBringsBackTheListedValue()
         {
-            TpsViewSpotWelcome view = TestSupport.OpenView("j6-data.txt");
+            TpsViewSpotWelcome view = TestSupport.OpenView("programdata.txt");
             try
             {
                 GTPUMasterDialog editor = OpenRecord(OpenData(view), "s1");
