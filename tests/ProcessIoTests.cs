@@ -61,7 +61,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
 
         private static MenuItem CmdItem(SpotViewProcess process, int index)
         {
-            return ((Menu)process.Menu).MenuItems[index];
+            return process.Menu.MenuItems[index];
         }
 
         private static Signal ControllerSignal(string name)
