@@ -146,13 +146,13 @@ namespace DRAVEVIO.Robotics.Processes.Spot.Tests
         }
 
         /// <summary>Every text shown by a control and its children.</summary>
-        internal static List<string> Texts_(Control root)
+        internal static List<string> ShownTexts(Control root)
         {
             List<string> all = new List<string>();
             all.Add(root.Text);
             foreach (Control c in root.Controls)
             {
-                all.AddRange(Texts_(c));
+                all.AddRange(ShownTexts(c));
             }
             if (root is ListView)
             {
