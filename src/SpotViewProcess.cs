@@ -13,7 +13,6 @@ namespace DRAVEVIO.Robotics.Processes.Spot
     using DRAVEVIO.Robotics.Tps.Controls;
     using DRAVEVIO.Robotics.Tps.Math;
     using DRAVEVIO.Robotics.Tps.Windows.Forms;
-    using Menu = DRAVEVIO.Robotics.Tps.Windows.Forms.Menu;
     using MenuItem = DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem;
     using MainMenu = DRAVEVIO.Robotics.Tps.Windows.Forms.MainMenu;
 
