@@ -286,12 +286,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
               if (_listViewInputSignals.Columns[i] != null)
               {
                 // dispose
-                if (_listViewInputSignals.Columns[i] != null)
-                {
-                  // The column header is disposed through the Columns collection, so
-                  // _clmNameStatus is only cleared afterwards.
-                  _listViewInputSignals.Columns[i].Dispose();
-                }
+                // The column header is disposed through the Columns collection, so
+                // _clmNameStatus is only cleared afterwards.
+                _listViewInputSignals.Columns[i].Dispose();
               }
             }
           }
@@ -305,12 +302,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
               if (Controls[i] != null)
               {
                 // dispose object
-                if (Controls[i] != null)
-                {
-                  // Controls holds the list view, so this also disposes _listViewInputSignals
-                  // before the field is cleared.
-                  Controls[i].Dispose();
-                }
+                // Controls holds the list view, so this also disposes _listViewInputSignals
+                // before the field is cleared.
+                Controls[i].Dispose();
               }
             }
           }

@@ -425,12 +425,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
               if (_listViewOutputSignals.Columns[i] != null)
               {
                 // dispose object
-                if (_listViewOutputSignals.Columns[i] != null)
-                {
-                  // The column header is disposed through Columns, so _clmNameControl is only
-                  // cleared afterwards.
-                  _listViewOutputSignals.Columns[i].Dispose();
-                }
+                // The column header is disposed through Columns, so _clmNameControl is only
+                // cleared afterwards.
+                _listViewOutputSignals.Columns[i].Dispose();
               }
             }
           }
@@ -443,12 +440,9 @@ namespace DRAVEVIO.Robotics.Processes.Spot
               if (Controls[i] != null)
               {
                 // dispose object
-                if (Controls[i] != null)
-                {
-                  // Controls holds the list view, so _listViewOutputSignals is disposed here
-                  // before it is nulled.
-                  Controls[i].Dispose();
-                }
+                // Controls holds the list view, so _listViewOutputSignals is disposed here
+                // before it is nulled.
+                Controls[i].Dispose();
               }
             }
           }

@@ -330,10 +330,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                         {
                             if (_groupBox.Controls[j] != null)
                             {
-                                if (_groupBox.Controls[j] != null)
-                                {
-                                    _groupBox.Controls[j].Dispose();
-                                }
+                                _groupBox.Controls[j].Dispose();
                             }
                         }
                         _groupBox.Dispose();

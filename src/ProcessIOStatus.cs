@@ -861,7 +861,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
             // Each child of the group box is disposed before the group box itself.
             for (int i = 0; i < _groupBox.Controls.Count; i++)
             {
-              if (_groupBox.Controls[i] != null && _groupBox.Controls[i] != null)
+              if (_groupBox.Controls[i] != null)
               {
                 _groupBox.Controls[i].Dispose();
               }

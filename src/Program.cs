@@ -91,7 +91,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                         // collection.
                         for (int i = 0; i < _groupBox.Controls.Count; i++)
                         {
-                            if ((_groupBox.Controls[i] != null) && _groupBox.Controls[i] != null)
+                            if (_groupBox.Controls[i] != null)
                             {
                                 _groupBox.Controls[i].Dispose();
                             }

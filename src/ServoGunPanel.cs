@@ -518,10 +518,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                             {
                                 if (_groupBox.Controls[i] != null)
                                 {
-                                    if (_groupBox.Controls[i] != null)
-                                    {
-                                        _groupBox.Controls[i].Dispose();
-                                    }
+                                    _groupBox.Controls[i].Dispose();
                                 }
                             }
                             _groupBox.Dispose();

@@ -193,10 +193,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 					{
 						if ( null != _groupBox.Controls[nIdx] )
 						{
-							if ( null != _groupBox.Controls[nIdx] )
-							{
-								_groupBox.Controls[nIdx].Dispose();
-							}
+							_groupBox.Controls[nIdx].Dispose();
 						}
 					}
 					_groupBox.Dispose();

@@ -870,7 +870,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     {
                         for (int x = 0; x < _listViewGroupSignals.Columns.Count; x++)
                         {
-                            if (_listViewGroupSignals.Columns[x] != null && _listViewGroupSignals.Columns[x] != null)
+                            if (_listViewGroupSignals.Columns[x] != null)
                             {
                                 _listViewGroupSignals.Columns[x].Dispose();
                             }
@@ -884,7 +884,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
                     {
                         for (int x = 0; x < this.Controls.Count; x++)
                         {
-                            if (Controls[x] != null && Controls[x] != null)
+                            if (Controls[x] != null)
                             {
                                 Controls[x].Dispose();
                             }

@@ -205,8 +205,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 							// children can be skipped by this index walk.
 							for (int i = 0;i<_groupBox.Controls.Count;i++)
 								if (_groupBox.Controls[i] != null)
-									if (_groupBox.Controls[i] != null)
-										_groupBox.Controls[i].Dispose();
+									_groupBox.Controls[i].Dispose();
 							_groupBox.Dispose();
 							_groupBox = null;
 						}
