@@ -437,11 +437,17 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			}
 			catch(Exception ex)
 			{
-				GTPUMessageBox.Show(this, null,
-					string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_OPENDATAVIEW"), ex.Message),
-					_resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
-					MessageBoxIcon.Error, MessageBoxButtons.OK);
+				ShowOpenEditorError(ex);
 			}
+		}
+
+		// Tells the user that the record editor could not be opened; both ways to open it use this.
+		private void ShowOpenEditorError(Exception ex)
+		{
+			GTPUMessageBox.Show(this, null,
+				string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_OPENDATAVIEW"), ex.Message),
+				_resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
+				MessageBoxIcon.Error, MessageBoxButtons.OK);
 		}
 
 		//##ModelId=3A005A5C023C
@@ -598,10 +604,7 @@ namespace DRAVEVIO.Robotics.Processes.Spot
 			}
 			catch(Exception ex)
 			{
-				GTPUMessageBox.Show(this, null,
-					string.Format(CultureInfo.InvariantCulture.NumberFormat, _resourceManager.GetString("SPOT_MSGBOX_TXT_OPENDATAVIEW"), ex.Message),
-					_resourceManager.GetString("SPOT_MSGBOX_CAPTION_UNEXPECTED"),
-					MessageBoxIcon.Error, MessageBoxButtons.OK);
+				ShowOpenEditorError(ex);
 			}
 		}	
 
